@@ -1,0 +1,15 @@
+namespace ZENLANIX.Client.Shared.Services
+{
+    /// <summary>
+    /// OS default version provider interface.
+    /// </summary>
+    public interface IVersionProvider1
+    {
+		/// <summary>
+		/// Same members as IVersionProvider but a separate type, not interchangeable.
+		/// </summary>
+		string GetVersion();
+
+        string GetCertData();
+    }
+}

@@ -1,0 +1,17 @@
+using XLabs.Forms.Mvvm;
+
+namespace VellaZo.PhoneBook.ViewModels
+{
+    /// <summary>
+    /// Empty view model built on the XLabs ViewModel base, not BaseViewModel.
+    /// </summary>
+    public class LiveChatViewModel : ViewModel
+    {
+
+        public LiveChatViewModel()
+        {
+            
+        }
+
+    }
+}

@@ -1,0 +1,11 @@
+namespace VellaZo.PhoneBook.Models.News
+{
+    /// <summary>
+    /// default(StoryType) is Video, because it is the first member.
+    /// </summary>
+    public enum StoryType
+    {
+        Video,
+        Text
+    }
+}

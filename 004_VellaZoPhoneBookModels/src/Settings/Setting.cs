@@ -1,0 +1,11 @@
+namespace VellaZo.PhoneBook.Models.Settings
+{
+    /// <summary>
+    /// A stored name and value pair, with the value always held as text.
+    /// </summary>
+    public class Setting
+    {
+        public string Name { get; set; }
+        public string Value { get; set; }
+    }
+}

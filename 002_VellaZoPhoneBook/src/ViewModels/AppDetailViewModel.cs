@@ -1,5 +1,5 @@
 using VellaZo.PhoneBook.Models.AppManagement;
-using VellaZo.PhoneBook.Models.Contacts;
+using VellaZo.PhoneBook.Data.Models.Contacts;
 using System;
 using System.Collections.Generic;
 using System.IO;

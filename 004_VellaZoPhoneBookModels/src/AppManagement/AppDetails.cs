@@ -1,4 +1,4 @@
-using VellaZo.PhoneBook.Models.Contacts;
+using VellaZo.PhoneBook.Data.Models.Contacts;
 using System;
 using System.Collections.Generic;
 

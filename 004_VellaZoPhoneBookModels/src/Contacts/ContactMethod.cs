@@ -1,4 +1,4 @@
-namespace VellaZo.PhoneBook.Models.Contacts
+namespace VellaZo.PhoneBook.Data.Models.Contacts
 {
     /// <summary>
     /// One way to reach a team. Every field starts out null.

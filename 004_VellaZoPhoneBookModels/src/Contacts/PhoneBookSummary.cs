@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace VellaZo.PhoneBook.Models.Contacts
+namespace VellaZo.PhoneBook.Data.Models.Contacts
 {
     public class PhoneBookSummary
     {

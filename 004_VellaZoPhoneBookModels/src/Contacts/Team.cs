@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
-namespace VellaZo.PhoneBook.Models.Contacts
+namespace VellaZo.PhoneBook.Data.Models.Contacts
 {
-    public class Team
+    public class Team : ContactBase
     {
         /// <summary>
         /// ContactMethods starts empty rather than null, but the setter can still assign null.
@@ -12,8 +12,6 @@ namespace VellaZo.PhoneBook.Models.Contacts
             ContactMethods = new List<ContactMethod>();
         }
 
-        public long ID { get; set; }
-
         public bool IsActive { get; set; }
 
         public string Name { get; set; }
@@ -21,5 +19,7 @@ namespace VellaZo.PhoneBook.Models.Contacts
         public string T3Code { get; set; }
 
         public List<ContactMethod> ContactMethods { get; set; }
+
+        public List<Person> Members { get; set; }
     }
 }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace VellaZo.PhoneBook.Models.Contacts
+namespace VellaZo.PhoneBook.Data.Models.Contacts
 {
     /// <summary>
     /// None of these members is initialised, so any array or list may be null.

@@ -1,4 +1,4 @@
-namespace VellaZo.PhoneBook.Models.News
+namespace VellaZo.PhoneBook.Data.Models.News
 {
     /// <summary>
     /// default(StoryType) is Video, because it is the first member.

@@ -1,4 +1,4 @@
-namespace VellaZo.PhoneBook.Models.Settings
+namespace VellaZo.PhoneBook.Data.Models.Settings
 {
     /// <summary>
     /// A stored name and value pair, with the value always held as text.

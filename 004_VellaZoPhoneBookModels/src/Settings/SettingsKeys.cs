@@ -1,4 +1,4 @@
-namespace VellaZo.PhoneBook.Models.Settings
+namespace VellaZo.PhoneBook.Data.Models.Settings
 {
     public static class SettingsKeys
     {

@@ -95,6 +95,15 @@ namespace ZENLANIX.Client.Shared.Services
         }
 
 
+        public void OnAuthenticated(Action action)
+        {
+            IsAuthenticatedChanged += (sender, e) =>
+            {
+                if (isAuthenticated)
+                    action();
+            };
+        }
+
         public Task<bool> ShowPin()
         {
             if ((int)Android.OS.Build.VERSION.SdkInt < 21)

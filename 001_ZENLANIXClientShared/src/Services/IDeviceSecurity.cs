@@ -17,5 +17,10 @@ namespace ZENLANIX.Client.Shared.Services
         bool IsAuthenticated { get; set; }
 
         event EventHandler IsAuthenticatedChanged;
+
+        /// <summary>
+        /// Runs the action each time the device becomes authenticated.
+        /// </summary>
+        void OnAuthenticated(Action action);
     }
 }

@@ -7,7 +7,14 @@ namespace ZENLANIX.Client.Shared.Services
     {
         NotReachable,
         ReachableViaCarrierDataNetwork,
-        ReachableViaWiFiNetwork
+        ReachableViaWiFiNetwork,
+
+        None = NotReachable,
+        WiFi = ReachableViaWiFiNetwork,
+        /// <summary>
+        /// WiFi is always accepted, so requiring the carrier network as well lets any connection through.
+        /// </summary>
+        Any = ReachableViaCarrierDataNetwork
     }
 
     public interface INetworkServices

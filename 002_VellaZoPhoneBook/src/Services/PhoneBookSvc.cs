@@ -62,7 +62,7 @@ namespace VellaZo.PhoneBook.Services
         {
             // A call that finds the backend unreachable returns false before any setting is read,
             // so every caller falls back to the local database or the offline queue.
-            bool networkAvailable = _networking.IsBackendOnline("phonebook-api.example");
+            bool networkAvailable = _networking.IsBackendOnline(Environment.GetEnvironmentVariable("VELLAZO_API_ROOT") != null ? new Uri(AuthService.ApiRoot).Host : "phonebook-api.example");
 
             if (!networkAvailable)
             {

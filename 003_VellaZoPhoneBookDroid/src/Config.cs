@@ -58,7 +58,7 @@ namespace VellaZo.PhoneBook.Droid
             get
             {
                 // The setting key must match the one used by the setter below.
-                var DeviceTokenStr = App.Instance.Svc.GetSetting<string>("Gcm.DeviceToken", null);
+                var DeviceTokenStr = App.Instance.Svc.GetSetting("Gcm.DeviceToken", null);
                 if (String.IsNullOrEmpty(DeviceTokenStr))
                     return null;
                 var tokenInfo = new GCMTokenInfo();

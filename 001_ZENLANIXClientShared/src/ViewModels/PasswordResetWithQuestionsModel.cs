@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using VellaZo.PhoneBook.Models.Auth;
 using XLabs.Forms.Mvvm;
 using ZENLANIX.Client.Shared.Auth;
 using ZENLANIX.Client.Shared.Utils;
@@ -120,7 +119,7 @@ namespace ZENLANIX.Client.Shared.ViewModels
 
         public bool IsDate
         {
-            get { return challenge.Type == ChallengeAnswerType.DATE; }
+            get { return challenge.Type == VellaZo.PhoneBook.Models.Auth.ChallengeAnswerType.DATE; }
         }
 
         public bool IsText

@@ -8,7 +8,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using VellaZo.PhoneBook.Models;
 
 
 namespace VellaZo.PhoneBook.Services

@@ -44,7 +44,7 @@ namespace VellaZo.PhoneBook.ViewModels
 
             // Only these two feature URIs get live values. Every other app keeps a badge of 0, an
             // empty description and IsNew false.
-            if (appDetail.FeatureUri == "pellarex://alerts")
+            if (appDetail.FeatureUri == "fcgraham://alerts")
             {
                 this.HasBadge = true;
                 // Badge and description are read through delegates each time the binding asks, so
@@ -55,7 +55,7 @@ namespace VellaZo.PhoneBook.ViewModels
                 App.Instance.UnreadAlertCountChanged += (a, c) => this.NotifyPropertyChanged(() => BadgeValue);
                 App.Instance.Alerts.LauncherAlertDescChanged += (a, c) => this.NotifyPropertyChanged(() => Description);
             }
-            else if (appDetail.FeatureUri == "pellarex://news")
+            else if (appDetail.FeatureUri == "fcgraham://news")
             {
                 this.GetDescriptionValue = () => { return App.Instance.News.LauncherNewsDesc; };
                 this.GetIsNewValue = () => { return App.Instance.News.IsLauncherNewsUnRead; };

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using VellaZo.PhoneBook.Data.Models.Contacts;
 using VellaZo.PhoneBook.Data.Models;
 
-using XLabs.Platform.Services.Media;
-using XLabs.Platform.Device;
 using XLabs.Forms;
 using XLabs.Forms.Mvvm;
 using Xamarin.Forms;
 using System.Windows.Input;
 using System.Linq.Expressions;
-using XLabs.Enums;
 namespace VellaZo.PhoneBook.ViewModels
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using ZENLANIX.Mobile.Common;
 using VellaZo.PhoneBook.Data.Models.Contacts;
 using System.Net.Http;
 

@@ -103,7 +103,7 @@ namespace VellaZo.PhoneBook.ViewModels
 			// Live Chat and Settings are always appended after the service apps, so they sit last
 			// in the list.
 			Apps.Add(new AppDetailViewModel() { IconName = "LiveChat.png", HasIconName = true, AppName = "Live Chat", AppType = Models.AppManagement.ApplicationType.LiveChat } );
-			Apps.Add(new AppDetailViewModel() { IconName = "LauncherSettings.png", HasIconName = true, AppName = "Settings", AppType = Models.AppManagement.ApplicationType.Settings });
+			Apps.Add(new AppDetailViewModel() { IconName = "LauncherSettings.png", HasIconName = true, AppName = "Settings", AppType = Models.AppManagement.ApplicationType.Setting });
 
             BusyMessage = string.Empty;
             IsBusy = false;
@@ -169,12 +169,12 @@ namespace VellaZo.PhoneBook.ViewModels
 
                 switch (app.AppType)
                 {
-                    case ApplicationType.NativeApp:
+                    case ApplicationType.App:
                         {
                             Resolver.Resolve<IAppService>().LaunchApp(app);
                             break;
                         }
-                    case ApplicationType.WebBased:
+                    case ApplicationType.Website:
                         {
                             // Only a non-empty absolute URI is opened; anything else shows the
                             // error alert.
@@ -195,7 +195,7 @@ namespace VellaZo.PhoneBook.ViewModels
                             Navigation.PushAsync(App.Instance.LiveChatViewPage);
                             break;
                         }
-                    case ApplicationType.Features:
+                    case ApplicationType.Feature:
                         {
                             // Feature URIs not listed here do nothing, with no alert.
                             switch (app.FeatureUri)

@@ -8,7 +8,6 @@ using VellaZo.PhoneBook.ViewModels;
 using VellaZo.PhoneBook.Controls;
 using XLabs.Forms.Mvvm;
 
-using XLabs.Data;
 using ZENLANIX.Client.Shared.Services;
 
 namespace VellaZo.PhoneBook.Views

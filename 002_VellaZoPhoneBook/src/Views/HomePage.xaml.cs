@@ -35,7 +35,7 @@ namespace VellaZo.PhoneBook.Views
 				// Process Action
 				switch (appDetail.AppType)
 				{
-					case ApplicationType.NativeApp:
+					case ApplicationType.App:
 						Resolver.Resolve<IAppService>().LaunchApp(appDetail);
 						break;
 					case ApplicationType.Website:
@@ -49,13 +49,13 @@ namespace VellaZo.PhoneBook.Views
 							Application.Current.MainPage.DisplayAlert("Error", "Can't open icon, please report issue to IT.", "OK");
 						}
 						break;
-					case ApplicationType.LiveChatSupport:
+					case ApplicationType.LiveChat:
 						// The chat page is a single shared instance, so it is re-initialised
 						// before each push.
 						App.Instance.LiveChatViewPage.InitChat();
 						Navigation.PushAsync(App.Instance.LiveChatViewPage);
 						break;
-					case ApplicationType.Settings:
+					case ApplicationType.Setting:
 						var settingsView = new SettingsView();
 						settingsView.BindingContext = new SettingsViewModel();
 						settingsView.Title = appDetail.AppName;

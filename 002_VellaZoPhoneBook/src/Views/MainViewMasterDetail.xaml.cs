@@ -3,14 +3,12 @@ namespace VellaZo.PhoneBook.Views
     using System;
     using VellaZo.PhoneBook.Controls;
     using VellaZo.PhoneBook.Models;
-    using VellaZo.PhoneBook.Models.Privileges;
     using VellaZo.PhoneBook.Services;
     using VellaZo.PhoneBook.ViewModels;
     using Xamarin.Forms;
     using ZENLANIX.Client.Shared.Services;
     using XLabs.Forms.Mvvm;
     using ZENLANIX.Client.Shared.Auth;
-    using ZENLANIX.Client.Shared.Models;
 
     public partial class MainViewMasterDetail 
         : ExtendedMasterDetailPage

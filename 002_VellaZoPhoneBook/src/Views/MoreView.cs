@@ -3,7 +3,6 @@ using VellaZo.PhoneBook.Services;
 using VellaZo.PhoneBook.ViewModels;
 using System;
 using Xamarin.Forms;
-using Xamarin.Insights;
 using XLabs.Forms.Mvvm;
 
 namespace VellaZo.PhoneBook.Views

@@ -1,6 +1,5 @@
 using VellaZo.PhoneBook.Controls;
 using VellaZo.PhoneBook.Data;
-using VellaZo.PhoneBook.Data.Models.RosterUser;
 using VellaZo.PhoneBook.Services;
 using VellaZo.PhoneBook.ViewModels;
 using Xamarin.Forms;

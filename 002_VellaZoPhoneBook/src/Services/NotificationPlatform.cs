@@ -1,0 +1,11 @@
+namespace VellaZo.PhoneBook.Services
+{
+    /// <summary>
+    /// The push service a device registers with for alert notifications.
+    /// </summary>
+    public enum NotificationPlatform
+    {
+        Apns,
+        Gcm
+    }
+}

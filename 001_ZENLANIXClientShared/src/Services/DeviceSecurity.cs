@@ -115,7 +115,7 @@ namespace ZENLANIX.Client.Shared.Services
                     return Task.FromResult(false);
                 }
                 pinTCS = new TaskCompletionSource<bool>();
-                Activity activity = (Activity)Android.App.Application.Context;
+                Android.App.Activity activity = (Android.App.Activity)Forms.Context;
                 activity.StartActivityForResult(intent, 101);
                 return pinTCS.Task.ContinueWith(x =>
                     {

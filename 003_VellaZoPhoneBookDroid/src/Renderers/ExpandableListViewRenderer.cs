@@ -10,11 +10,10 @@ using Android.Views;
 using Android.Widget;
 using VellaZo.PhoneBook.Controls;
 using Xamarin.Forms.Platform.Android;
-using VellaZo.PhoneBook.Shared.Core.Database;
 using VellaZo.PhoneBook.ViewModels;
 using System.Threading.Tasks;
-using System.Diagnostics;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CollapsoTableView), typeof(VellaZo.PhoneBook.Droid.Renderers.ExpandableListViewRenderer))]
 namespace VellaZo.PhoneBook.Droid.Renderers
 {
     /// <summary>

@@ -17,6 +17,7 @@ using VellaZo.PhoneBook.Controls;
 
 using System.Threading.Tasks;
 
+[assembly: ExportRenderer(typeof(FCNavButton), typeof(FCNavButtonRenderer))]
 namespace VellaZo.PhoneBook.Droid.Renderers
 {
 	/// <summary>
@@ -75,7 +76,7 @@ namespace VellaZo.PhoneBook.Droid.Renderers
 					var height = image.GetScaledHeight (displayMetrics);
 
 					var drawable = new BitmapDrawable (image);
-					drawable.Bounds = new Rect (0, 0, width, height);
+					drawable.Bounds = new global::Android.Graphics.Rect (0, 0, width, height);
 					r.CompoundDrawablePadding = source.ImagePadding;
 					r.SetCompoundDrawables(drawable, null, null, null);
 				} else {

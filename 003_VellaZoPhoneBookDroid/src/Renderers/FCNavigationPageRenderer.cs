@@ -4,6 +4,7 @@ using VellaZo.PhoneBook.Droid;
 using Android.Views;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(VellaZo.PhoneBook.Controls.FCNavigationPage), typeof(VellaZo.PhoneBook.Droid.Renderers.FCNavigationPageRenderer))]
 namespace VellaZo.PhoneBook.Droid.Renderers
 {
     /// <summary>

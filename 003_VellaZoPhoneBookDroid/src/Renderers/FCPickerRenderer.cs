@@ -4,9 +4,9 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using VellaZo.PhoneBook.Droid.Renderers;
-using VellaZo.PhoneBook.Droid.Helpers;
 using Android.Graphics;
 
+[assembly: ExportRenderer(typeof(Picker), typeof(FCPickerRenderer))]
 namespace VellaZo.PhoneBook.Droid.Renderers
 {
     /// <summary>

@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using VellaZo.PhoneBook.Droid.Renderers;
 
+[assembly: ExportRenderer(typeof(SearchBar), typeof(FCSearchBarRenderer))]
 namespace VellaZo.PhoneBook.Droid.Renderers
 {
     public class FCSearchBarRenderer : SearchBarRenderer

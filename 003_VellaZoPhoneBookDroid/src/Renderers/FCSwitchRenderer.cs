@@ -6,7 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using VellaZo.PhoneBook.Droid.Renderers;
 
-
+[assembly: ExportRenderer(typeof(Xamarin.Forms.Switch), typeof(FCSwitchRenderer))]
 namespace VellaZo.PhoneBook.Droid.Renderers
 {
     public class FCSwitchRenderer : SwitchRenderer
@@ -33,6 +33,8 @@ namespace VellaZo.PhoneBook.Droid.Renderers
                 
                 drawable.AddState(new int[] { },
                     new ColorDrawable(uncheckedColor));
+
+                Control.TrackDrawable = drawable;
 			}
         }
     }

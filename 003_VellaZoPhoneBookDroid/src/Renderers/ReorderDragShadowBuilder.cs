@@ -2,8 +2,6 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
-using VellaZo.PhoneBook.Droid.Helpers;
-using VellaZo.PhoneBook.Shared;
 
 namespace VellaZo.PhoneBook.Droid.Renderers
 {

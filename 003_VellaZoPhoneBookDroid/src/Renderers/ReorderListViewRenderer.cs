@@ -3,7 +3,7 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly:ExportRenderer(typeof(CellReorderableListView), typeof(VellaZo.PhoneBook.Droid.Renderers.ReorderListViewRenderer))]
+[assembly:ExportRenderer(typeof(VellaZo.PhoneBook.Controls.CellReorderableListView), typeof(VellaZo.PhoneBook.Droid.Renderers.ReorderListViewRenderer))]
 namespace VellaZo.PhoneBook.Droid.Renderers
 {
     /// <summary>

@@ -8,7 +8,7 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(TabsWithImagePage), typeof(VellaZo.PhoneBook.Droid.Renderers.TabWithImagesRenderer))]
+[assembly: ExportRenderer(typeof(VellaZo.PhoneBook.Controls.TabsWithImagePage), typeof(VellaZo.PhoneBook.Droid.Renderers.TabWithImagesRenderer))]
 namespace VellaZo.PhoneBook.Droid.Renderers
 {
 	public class TabWithImagesRenderer : TabbedRenderer

@@ -50,9 +50,7 @@ namespace Android.OS
 
     public static class Build
     {
-        public static string Model => "StandIn";
-        public static string Manufacturer => "AndroidStandIn";
-        public static class VERSION { public static BuildVersionCodes SdkInt => BuildVersionCodes.Q; public static string Release => "10"; }
+        public static class VERSION { public static BuildVersionCodes SdkInt => BuildVersionCodes.Q; }
     }
 }
 
@@ -112,7 +110,6 @@ namespace Android.Content.PM
     [Flags] public enum PackageInfoFlags { Activities = 1 }
     [Flags] public enum ConfigChanges { Orientation = 128, ScreenSize = 1024, KeyboardHidden = 32 }
     public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
 
     public class PackageInfo : Java.Lang.Object
     {
@@ -160,7 +157,7 @@ namespace Android.Content.Res
 namespace Android.Content
 {
     [Flags]
-    public enum ActivityFlags { NewTask = 0x10000000, ClearTop = 0x4000000, SingleTop = 0x20000000, ClearTask = 0x8000, NoHistory = 0x40000000 }
+    public enum ActivityFlags { NewTask = 0x10000000, ClearTop = 0x4000000, SingleTop = 0x20000000, ClearTask = 0x8000 }
 
     public class ContentResolver : Java.Lang.Object { }
 
@@ -203,15 +200,10 @@ namespace Android.Content
 
         public Intent AddCategory(string category) { Categories.Add(category); return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent PutExtra(string name, string value) { extras[name] = value; return this; }
         public Intent PutExtra(string name, long value) { extras[name] = value; return this; }
-        public Intent PutExtra(string name, int value) { extras[name] = value; return this; }
-        public Intent PutExtra(string name, bool value) { extras[name] = value; return this; }
         public bool HasExtra(string name) => extras.ContainsKey(name);
-        public string GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v?.ToString() : null;
-        public long GetLongExtra(string name, long defaultValue) => extras.TryGetValue(name, out var v) && (v is long || v is int) ? Convert.ToInt64(v) : defaultValue;
-        public int GetIntExtra(string name, int defaultValue) => extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
+        public long GetLongExtra(string name, long defaultValue) => extras.TryGetValue(name, out var v) && v is long l ? l : defaultValue;
 
         public override string ToString() =>
             string.Join(" ", new[] { Action, Package, Data?.ToString(), ComponentType?.Name, string.Join(",", Categories) }.Where(s => !string.IsNullOrEmpty(s)));
@@ -274,7 +266,6 @@ namespace Android.App
         public bool MainLauncher { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
         public Android.Content.PM.LaunchMode LaunchMode { get; set; }
-        public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
     }
 
     /// <summary>The application context (never an Activity).</summary>

@@ -46,7 +46,8 @@ namespace AndroidStandIn
     {
         // Device settings.
         public static string Platform { get; set; } = Device.Android;
-        public static TargetIdiom Idiom { get; set; } = TargetIdiom.Phone;
+        public static TargetIdiom Idiom { get => idiom; set { idiom = value; Device.SetIdiom(value); } }
+        static TargetIdiom idiom = TargetIdiom.Phone;
         public static bool OsPin { get; set; }
         public static HostNetwork Network { get; set; } = HostNetwork.WiFi;
         public static HashSet<string> InstalledPackages { get; private set; } = new HashSet<string>();

@@ -204,9 +204,11 @@ public static class Api
         var words = (c.Q("query") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
         var count = int.TryParse(c.Q("count"), out var n) && n >= 0 ? n : 20;
         bool Matches(string text) => words.All(w => text.Contains(w, StringComparison.OrdinalIgnoreCase));
-        var people = c.S.People.Where(p => p.IsActive && Matches($"{p.FirstName} {p.LastName}"))
-            .OrderBy(p => p.LastName).ThenBy(p => p.FirstName).ToList();
         var teams = c.S.Teams.Where(t => t.IsActive && Matches($"{t.Name} {t.T3Code}")).OrderBy(t => t.Name).ToList();
+        // People found by name, and the members of the teams found: the app counts the name matches
+        // among them ("(n of total)") and unlinks cached members of a found team who are not among them.
+        var people = c.S.People.Where(p => p.IsActive && (Matches($"{p.FirstName} {p.LastName}") || teams.Any(t => t.ID == p.TeamId)))
+            .OrderBy(p => p.LastName).ThenBy(p => p.FirstName).ToList();
         return Ok(new PhoneBookSummary
         {
             People = people.Take(count).Select(p => c.S.PersonFor(c.User, p)).ToList(),

@@ -1078,14 +1078,14 @@ namespace VellaZo.PhoneBook.Data
         }
 
         /// <summary>
-        /// Unlike QueueRecentContact, this does not save; the queue reaches the file on the next
-        /// SaveOfflineQueue.
+        /// As QueueRecentContact: judged by ID and runtime type, and the queue is saved at once.
         /// </summary>
         public void QueueFavourite(ContactBase c)
         {
             if (!OfflineQueue.FavouriteContacts.Any(fc => fc.ID == c.ID && fc.GetType() == c.GetType()))
             {
                 OfflineQueue.FavouriteContacts.Add(c);
+                SaveOfflineQueue();
             }
         }
 

@@ -28,8 +28,7 @@ namespace VellaZo.PhoneBook.Views
             // keeps a reference to this page for as long as it lives.
             App.Instance.UnreadAlertCountChanged += Instance_UnreadAlertCountChanged;
             App.Instance.NewAlertReceived += NewAlertReceived;
-            // The badge is set from the current count once at construction; the count-changed
-            // handler below does not call this method.
+            // The badge shows the current count; the count-changed handler below keeps it so.
             UpdateAlerts();
 
             masterPage.Icon = Xamarin.Forms.ImageSource.FromFile("white_hamburger.png") as FileImageSource;
@@ -107,10 +106,10 @@ namespace VellaZo.PhoneBook.Views
 
         void OnContactsClicked(object sender, EventArgs args)
         {
-            // On phones the menu is closed only when it is open. On Android tablets it is always
-            // set to false, even with the split landscape layout.
+            // On phones the menu is closed only when it is open. On Android tablets it is set to
+            // false unless it is docked beside the detail (split landscape layout).
             if ((IsPresented && Device.Idiom == TargetIdiom.Phone)
-                || (Device.Idiom == TargetIdiom.Tablet && Device.OS == TargetPlatform.Android))
+                || (Device.Idiom == TargetIdiom.Tablet && Device.OS == TargetPlatform.Android && CanChangeIsPresented))
             {
                 IsPresented = false;
             }
@@ -121,7 +120,7 @@ namespace VellaZo.PhoneBook.Views
         void OnNewsClicked(object sender, EventArgs args)
         {
             if ((IsPresented && Device.Idiom == TargetIdiom.Phone)
-                || (Device.Idiom == TargetIdiom.Tablet && Device.OS == TargetPlatform.Android))
+                || (Device.Idiom == TargetIdiom.Tablet && Device.OS == TargetPlatform.Android && CanChangeIsPresented))
             {
                 IsPresented = false;
             }
@@ -132,8 +131,10 @@ namespace VellaZo.PhoneBook.Views
 
         void OnAlertsClicked(object sender, EventArgs args)
         {
-            // Unlike the other menu handlers, this one hides the menu on every idiom and platform.
-            this.IsPresented = false;
+            // Unlike the other menu handlers, this one hides the menu on every idiom and platform,
+            // unless it is docked.
+            if (CanChangeIsPresented)
+                this.IsPresented = false;
             SearchVisible = false;
             this.Detail = _alertsNav;
         }
@@ -144,24 +145,18 @@ namespace VellaZo.PhoneBook.Views
         /// </summary>
         private void NewAlertReceived(object sender, long e)
         {
-            this.IsPresented = false;
+            if (CanChangeIsPresented)
+                this.IsPresented = false;
             SearchVisible = false;
             this.Detail = _alertsNav;
         }
 
         /// <summary>
-        /// A change in the unread count also navigates to alerts rather than refreshing the badge.
+        /// A change in the unread count refreshes the badge.
         /// </summary>
         void Instance_UnreadAlertCountChanged(object sender, EventArgs e)
         {
-            if ((this.IsPresented && Device.Idiom == TargetIdiom.Phone)
-                || (Device.Idiom == TargetIdiom.Tablet && Device.OS == TargetPlatform.Android))
-            {
-                this.IsPresented = false;
-            }
-
-            SearchVisible = false;
-            this.Detail = _alertsNav;
+            UpdateAlerts();
         }
 
         private void UpdateAlerts()
@@ -189,7 +184,7 @@ namespace VellaZo.PhoneBook.Views
         void OnCalendarClicked(object sender, EventArgs args)
         {
             if ((this.IsPresented && Device.Idiom == TargetIdiom.Phone)
-                || (Device.Idiom == TargetIdiom.Tablet && Device.OS == TargetPlatform.Android))
+                || (Device.Idiom == TargetIdiom.Tablet && Device.OS == TargetPlatform.Android && CanChangeIsPresented))
             {
                 this.IsPresented = false;
             }
@@ -210,7 +205,7 @@ namespace VellaZo.PhoneBook.Views
         void OnPasswordClicked(object sender, EventArgs args)
         {
             if ((IsPresented && Device.Idiom == TargetIdiom.Phone)
-                || (Device.Idiom == TargetIdiom.Tablet && Device.OS == TargetPlatform.Android))
+                || (Device.Idiom == TargetIdiom.Tablet && Device.OS == TargetPlatform.Android && CanChangeIsPresented))
             {
                 IsPresented = false;
             }
@@ -222,7 +217,7 @@ namespace VellaZo.PhoneBook.Views
         void OnFeedbackClicked(object sender, EventArgs args)
         {
             if ((IsPresented && Device.Idiom == TargetIdiom.Phone)
-                || (Device.Idiom == TargetIdiom.Tablet && Device.OS == TargetPlatform.Android))
+                || (Device.Idiom == TargetIdiom.Tablet && Device.OS == TargetPlatform.Android && CanChangeIsPresented))
             {
                 IsPresented = false;
             }
@@ -234,7 +229,7 @@ namespace VellaZo.PhoneBook.Views
         void OnSettingsClicked(object sender, EventArgs args)
         {
             if ((IsPresented && Device.Idiom == TargetIdiom.Phone)
-                || (Device.Idiom == TargetIdiom.Tablet && Device.OS == TargetPlatform.Android))
+                || (Device.Idiom == TargetIdiom.Tablet && Device.OS == TargetPlatform.Android && CanChangeIsPresented))
             {
                 IsPresented = false;
             }

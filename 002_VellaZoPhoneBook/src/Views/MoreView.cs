@@ -59,7 +59,7 @@ namespace VellaZo.PhoneBook.Views
 		public void OnCalendarCellTapped(object sender, EventArgs e)
 		{
 			// The reference instant is 2001-01-01 00:00 at +12:00, i.e. 2000-12-31 12:00 UTC;
-			// Ticks are 100-nanosecond units, so one second is 10,000,000.
+			// CALSHOW takes whole seconds since then.
 			DateTimeOffset egoStart = new DateTimeOffset(new DateTime(2001, 1, 1), new TimeSpan(12, 0, 0));
 			DateTimeOffset now = new DateTimeOffset(DateTime.Now);
 			TimeSpan delta = now.Subtract(egoStart);
@@ -67,7 +67,7 @@ namespace VellaZo.PhoneBook.Views
 			// On other platforms the delta is computed but nothing opens.
 			if (Device.OS == TargetPlatform.iOS)
 			{
-				Device.OpenUri(new Uri(string.Format("CALSHOW:{0}", delta.Ticks)));
+				Device.OpenUri(new Uri(string.Format("CALSHOW:{0}", (long)delta.TotalSeconds)));
 			}
 		}
 

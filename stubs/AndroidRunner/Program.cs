@@ -92,7 +92,14 @@ static class Program
             foreach (var tool in visible.ToolbarItems)
                 Add("toolbar " + tool.Text, () => ((IMenuItemController)tool).Activate());
         if (page != null)
+        {
+            foreach (var tabs in Host.VisiblePages.OfType<MultiPage<Page>>())
+                foreach (var tab in tabs.Children.ToList())
+                    Add("tab " + tab.Title + (tab == tabs.CurrentPage ? " (current)" : ""), () => tabs.CurrentPage = tab);
+            foreach (var beside in Host.VisiblePages.Where(p => p is ContentPage && p != page))
+                Walk(beside); // a side menu or a list beside its detail pane
             Walk(page);
+        }
         for (int i = 0; i < items.Count; i++)
             Console.WriteLine($"  {i + 1,2}. {items[i].Text}");
         foreach (var dialog in Host.Dialogs)
@@ -119,6 +126,10 @@ static class Program
             case Picker picker:
                 Add($"picker \"{picker.Title}\": {picker.SelectedItem}", () => picker.SelectedIndex = (picker.SelectedIndex + 1) % Math.Max(1, picker.Items.Count),
                     t => picker.SelectedIndex = picker.Items.IndexOf(t));
+                return;
+            case TableView table:
+                foreach (var cell in table.Root.SelectMany(section => section))
+                    Add("cell " + CellText(cell), () => ((ITableViewController)table).Model.RowSelected(cell));
                 return;
             case ListView list:
                 var cells = list.TemplatedItems.ToList();

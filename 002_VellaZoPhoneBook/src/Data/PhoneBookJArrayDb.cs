@@ -184,8 +184,8 @@ namespace VellaZo.PhoneBook.Data
         JArray __peopleJ;
         /// <summary>
         /// Loaded once under _lock with a double check. The array is then the live cache that
-        /// favourite and summary updates edit and write back. Nothing here sets it back to null, so
-        /// a file written later by SavePeople is read only by a new instance.
+        /// favourite and summary updates edit and write back. SavePeople sets it back to null, so the
+        /// file it writes is read on the next use.
         /// </summary>
         JArray _peopleJ { get { if (__peopleJ == null) { lock (_lock) { if (__peopleJ == null) { __peopleJ = LoadPeopleJ(_peopleFile); } } } return __peopleJ; } }
         JArray __teamsJ;
@@ -708,16 +708,18 @@ namespace VellaZo.PhoneBook.Data
         }
 
         /// <summary>
-        /// Writes the file only; an already loaded _peopleJ keeps its old contents.
+        /// Writes the file and drops the loaded array, so the next use reads the new contents.
         /// </summary>
         public void SavePeople(List<Person> list)
         {
             this.SaveJson(list, _peopleFile);
+            __peopleJ = null;
         }
 
         public void SaveTeams(List<Team> list)
         {
             this.SaveJson(list, _teamsFile);
+            __teamsJ = null;
         }
 
         /// <summary>

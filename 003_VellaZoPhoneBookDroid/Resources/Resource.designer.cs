@@ -15,7 +15,23 @@ namespace VellaZo.PhoneBook.Droid
 		{
 			public const int arrow_down_icon = 2130837504;
 			public const int arrow_up_icon = 2130837505;
-			public const int sip_search_field = 2130837506;
+			public const int launcherheader = 2130837506;
+			public const int launchersettings = 2130837507;
+			public const int livechat = 2130837508;
+			public const int menualerts = 2130837509;
+			public const int menucalendar = 2130837510;
+			public const int menucontacts = 2130837511;
+			public const int menuemail = 2130837512;
+			public const int menufeedback = 2130837513;
+			public const int menunews = 2130837514;
+			public const int menupassword = 2130837515;
+			public const int menusettings = 2130837516;
+			public const int sip_search_field = 2130837517;
+			public const int tabalerts = 2130837518;
+			public const int tabcontacts = 2130837519;
+			public const int tabmore = 2130837520;
+			public const int tabnews = 2130837521;
+			public const int white_hamburger = 2130837522;
 		}
 		public partial class Id
 		{

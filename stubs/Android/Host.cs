@@ -65,7 +65,7 @@ namespace AndroidStandIn
         // Recorded.
         public static List<Intent> StartedIntents { get; } = new List<Intent>();
         public static List<Uri> OpenedUris { get; } = new List<Uri>();
-        public static List<string> Log { get; } = new List<string>();
+        public static IReadOnlyList<string> Log { get { lock (log) return log.ToList(); } }
         /// <summary>Exceptions that escaped work on the UI thread (a crash on a device).</summary>
         public static List<Exception> Errors { get; } = new List<Exception>();
         public static event Action<string> Logged;
@@ -73,7 +73,9 @@ namespace AndroidStandIn
         internal static readonly Dictionary<BroadcastReceiver, IntentFilter> Receivers = new Dictionary<BroadcastReceiver, IntentFilter>();
         internal static readonly List<int> PendingResults = new List<int>();
         static readonly List<HostDialog> dialogs = new List<HostDialog>();
+        static readonly List<string> log = new List<string>();
         static readonly Dictionary<Element, IVisualElementRenderer> renderers = new Dictionary<Element, IVisualElementRenderer>();
+        static readonly Dictionary<Cell, Android.Views.View> cellViews = new Dictionary<Cell, Android.Views.View>();
         static readonly HashSet<Timer> timers = new HashSet<Timer>();
         static readonly object alertSubscriber = new object();
         static UiLoop loop;
@@ -81,8 +83,7 @@ namespace AndroidStandIn
         /// <summary>A new device whose private storage is dataDir: HOME and the XDG folders point inside it, so Personal is DataDir/files and ApplicationData DataDir/files/.config, as on Android.</summary>
         public static void Reset(string dataDir)
         {
-            loop?.Stop();
-            lock (timers) { foreach (var t in timers) t.Dispose(); timers.Clear(); }
+            Kill();
             Platform = Device.Android; Idiom = TargetIdiom.Phone; OsPin = false; Network = HostNetwork.WiFi;
             InstalledPackages = new HashSet<string>();
             DataDir = Path.GetFullPath(dataDir);
@@ -95,9 +96,17 @@ namespace AndroidStandIn
             if (!File.Exists(idFile))
                 File.WriteAllText(idFile, Guid.NewGuid().ToString("N").Substring(0, 16));
             AndroidId = File.ReadAllText(idFile).Trim();
+            lock (log) log.Clear();
+            StartedIntents.Clear(); OpenedUris.Clear(); Errors.Clear();
+        }
+
+        /// <summary>The app's process ends, as when Android kills it: its main thread and timers stop and the screen empties; the device, its settings and storage stay.</summary>
+        public static void Kill()
+        {
+            loop?.Stop();
+            lock (timers) { foreach (var t in timers) t.Dispose(); timers.Clear(); }
             lock (dialogs) dialogs.Clear();
-            lock (Log) Log.Clear();
-            StartedIntents.Clear(); OpenedUris.Clear(); Errors.Clear(); Receivers.Clear(); PendingResults.Clear(); renderers.Clear();
+            Receivers.Clear(); PendingResults.Clear(); renderers.Clear(); cellViews.Clear();
             CurrentPage = null; VisiblePages = new Page[0]; Activity = null; AppAssembly = null;
             ApplicationContext = new Android.App.Application();
             Xamarin.Forms.Forms.Reset();
@@ -169,6 +178,9 @@ namespace AndroidStandIn
         }
 
         public static IVisualElementRenderer RendererOf(Element element) => Run(() => renderers.TryGetValue(element, out var r) ? r : null);
+
+        /// <summary>The row a shown table's cell got from its registered cell renderer; null without one.</summary>
+        public static Android.Views.View CellViewOf(Cell cell) => Run(() => cellViews.TryGetValue(cell, out var v) ? v : null);
 
         // The UI thread.
         public static bool IsInvokeRequired => loop == null || Thread.CurrentThread != loop.Thread;
@@ -276,7 +288,7 @@ namespace AndroidStandIn
         // Recording.
         public static void Write(string line)
         {
-            lock (Log) Log.Add(line);
+            lock (log) log.Add(line);
             Logged?.Invoke(line);
         }
 
@@ -354,9 +366,13 @@ namespace AndroidStandIn
             }
         }
 
-        // A shown element is on the platform and gets its registered renderer once.
+        // A shown element is on the platform and gets its registered renderer once; a table's cells get their rows.
         static void Show(Element element)
         {
+            if (element is TableView table)
+                foreach (var cell in table.Root.SelectMany(section => section).Where(c => !cellViews.ContainsKey(c)))
+                    cellViews[cell] = Registrar.Registered.GetHandlerType(cell.GetType()) is Type t && typeof(CellRenderer).IsAssignableFrom(t)
+                        ? ((CellRenderer)Activator.CreateInstance(t, true)).GetCell(cell, null, null, Xamarin.Forms.Forms.Context) : null;
             if (element is VisualElement visual)
             {
                 if (!visual.IsPlatformEnabled)
@@ -407,9 +423,12 @@ namespace AndroidStandIn
                 }
             }
 
+            // The work under way ends first: once the process is killed nothing of it runs.
             public void Stop()
             {
                 lock (gate) { stopped = true; queue.Clear(); Monitor.Pulse(gate); }
+                if (Thread.CurrentThread != this.Thread)
+                    this.Thread.Join(10000);
             }
 
             void Loop()

@@ -89,8 +89,15 @@ static class Program
         var page = Host.CurrentPage;
         Console.WriteLine("== " + (page == null ? "no page" : page.GetType().Name + " \"" + page.Title + "\""));
         foreach (var visible in Host.VisiblePages)
+        {
             foreach (var tool in visible.ToolbarItems)
                 Add("toolbar " + tool.Text, () => ((IMenuItemController)tool).Activate());
+            if (visible is TabbedPage tabs)
+                foreach (var tab in tabs.Children)
+                    Add("tab " + tab.Title + (tab == tabs.CurrentPage ? " (current)" : ""), () => tabs.CurrentPage = tab);
+            if (visible is FlyoutPage shell && Host.VisiblePages.Contains(shell.Flyout))
+                Walk(shell.Flyout);
+        }
         if (page != null)
             Walk(page);
         for (int i = 0; i < items.Count; i++)
@@ -111,7 +118,7 @@ static class Program
         switch (element)
         {
             case Label label: Add(label.Text ?? label.FormattedText?.ToString(), tap == null ? null : () => tap.SendTapped(label)); return;
-            case Button button: Add("button " + button.Text, () => ((IButtonController)button).SendClicked()); return;
+            case Button button: Add("button " + button.Text + (control is TextView { CompoundDrawables: var images } && images[0] != null ? " (image)" : ""), () => ((IButtonController)button).SendClicked()); return;
             case Entry entry: Add($"entry \"{entry.Placeholder}\": {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}", null, t => { entry.Text = t; entry.SendCompleted(); }); return;
             case Editor editor: Add("editor: " + editor.Text, null, t => editor.Text = t); return;
             case SearchBar search: Add($"search \"{search.Placeholder}\": {search.Text}", null, t => { search.Text = t; ((ISearchBarController)search).OnSearchButtonPressed(); }); return;
@@ -119,6 +126,11 @@ static class Program
             case Picker picker:
                 Add($"picker \"{picker.Title}\": {picker.SelectedItem}", () => picker.SelectedIndex = (picker.SelectedIndex + 1) % Math.Max(1, picker.Items.Count),
                     t => picker.SelectedIndex = picker.Items.IndexOf(t));
+                return;
+            case TableView table:
+                foreach (var cell in table.Root.SelectMany(section => section))
+                    if (Host.CellViewOf(cell) is var row && row?.Visibility != Android.Views.ViewStates.Gone)
+                        Add("cell " + (row != null ? ViewText(row) : CellText(cell)), () => ((ITableViewController)table).Model.RowSelected(cell));
                 return;
             case ListView list:
                 var cells = list.TemplatedItems.ToList();

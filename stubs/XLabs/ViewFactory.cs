@@ -16,9 +16,10 @@ namespace XLabs.Forms.Mvvm
         }
 
         /// <summary>
-        /// Creates the page registered for the view model (else a TPage), binds a new view model to
-        /// it and runs the initialiser on both. The page hands the view model its navigation and
-        /// tells it when it appears.
+        /// Creates the page registered for the view model (else a TPage), runs the initialiser on
+        /// both, then binds the view model to the page (as XLabs does, so bindings read an
+        /// initialised view model). The page hands the view model its navigation and tells it when
+        /// it appears.
         /// </summary>
         public static object CreatePage<TViewModel, TPage>(Action<TViewModel, TPage> initialiser = null)
             where TViewModel : ViewModel, new() where TPage : Page
@@ -26,8 +27,8 @@ namespace XLabs.Forms.Mvvm
             Type viewType;
             var page = (TPage)Activator.CreateInstance(Views.TryGetValue(typeof(TViewModel), out viewType) ? viewType : typeof(TPage));
             var viewModel = new TViewModel();
-            page.BindingContext = viewModel;
             initialiser?.Invoke(viewModel, page);
+            page.BindingContext = viewModel;
             return page;
         }
     }

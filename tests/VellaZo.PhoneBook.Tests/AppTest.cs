@@ -45,11 +45,13 @@ namespace VellaZo.PhoneBook.Tests
 
         protected AppTest(ServerFixture fixture)
         {
+            // The last test's device is switched off before the server forgets its tokens, so its
+            // work still under way can't answer a 401 by signing out on this device.
+            InactivityHandler.Stop();
+            Host.Reset(dataDir);
             Server = fixture.Server;
             Server.Reset();
             Environment.SetEnvironmentVariable("VELLAZO_API_ROOT", Server.ApiRoot);
-            InactivityHandler.Stop();
-            Host.Reset(dataDir);
         }
 
         public void Dispose()
@@ -63,8 +65,10 @@ namespace VellaZo.PhoneBook.Tests
         /// </summary>
         protected void Start(Intent intent = null)
         {
+            Host.Kill();
             AuthService.Instance = null;
             Authenticator.Shared = null;
+            ZENLANIX.Client.Shared.GlobalSharedData.ClearCache();
             Host.Start(typeof(MainActivity), intent);
         }
 

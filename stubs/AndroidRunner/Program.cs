@@ -118,7 +118,7 @@ static class Program
         switch (element)
         {
             case Label label: Add(label.Text ?? label.FormattedText?.ToString(), tap == null ? null : () => tap.SendTapped(label)); return;
-            case Button button: Add("button " + button.Text, () => ((IButtonController)button).SendClicked()); return;
+            case Button button: Add("button " + button.Text + (control is TextView { CompoundDrawables: var images } && images[0] != null ? " (image)" : ""), () => ((IButtonController)button).SendClicked()); return;
             case Entry entry: Add($"entry \"{entry.Placeholder}\": {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}", null, t => { entry.Text = t; entry.SendCompleted(); }); return;
             case Editor editor: Add("editor: " + editor.Text, null, t => editor.Text = t); return;
             case SearchBar search: Add($"search \"{search.Placeholder}\": {search.Text}", null, t => { search.Text = t; ((ISearchBarController)search).OnSearchButtonPressed(); }); return;
@@ -129,7 +129,8 @@ static class Program
                 return;
             case TableView table:
                 foreach (var cell in table.Root.SelectMany(section => section))
-                    Add("cell " + CellText(cell), () => ((ITableViewController)table).Model.RowSelected(cell));
+                    if (Host.CellViewOf(cell) is var row && row?.Visibility != Android.Views.ViewStates.Gone)
+                        Add("cell " + (row != null ? ViewText(row) : CellText(cell)), () => ((ITableViewController)table).Model.RowSelected(cell));
                 return;
             case ListView list:
                 var cells = list.TemplatedItems.ToList();

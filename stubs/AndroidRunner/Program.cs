@@ -115,6 +115,7 @@ static class Program
             case Entry entry: Add($"entry \"{entry.Placeholder}\": {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}", null, t => { entry.Text = t; entry.SendCompleted(); }); return;
             case Editor editor: Add("editor: " + editor.Text, null, t => editor.Text = t); return;
             case SearchBar search: Add($"search \"{search.Placeholder}\": {search.Text}", null, t => { search.Text = t; ((ISearchBarController)search).OnSearchButtonPressed(); }); return;
+            case DatePicker date: Add("date " + date.Date.ToString("yyyy-MM-dd"), null, t => date.Date = DateTime.Parse(t)); return;
             case Switch toggle: Add("switch " + (toggle.IsToggled ? "on" : "off"), () => toggle.IsToggled = !toggle.IsToggled); return;
             case Picker picker:
                 Add($"picker \"{picker.Title}\": {picker.SelectedItem}", () => picker.SelectedIndex = (picker.SelectedIndex + 1) % Math.Max(1, picker.Items.Count),

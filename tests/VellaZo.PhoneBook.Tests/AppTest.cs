@@ -59,13 +59,18 @@ namespace VellaZo.PhoneBook.Tests
         }
 
         /// <summary>
-        /// Starts the app as Android does; a second start is the app's process starting again.
+        /// Starts the app as Android does; a second start is the app's process starting again
+        /// (its statics are dropped in the same UI work, so the old app's queued work sees only the new).
         /// </summary>
         protected void Start(Intent intent = null)
         {
-            AuthService.Instance = null;
-            Authenticator.Shared = null;
-            Host.Start(typeof(MainActivity), intent);
+            Host.Run(() =>
+            {
+                AuthService.Instance = null;
+                Authenticator.Shared = null;
+                ZENLANIX.Client.Shared.GlobalSharedData.ClearCache();
+                Host.Start(typeof(MainActivity), intent);
+            });
         }
 
         protected T WaitForPage<T>() where T : Page

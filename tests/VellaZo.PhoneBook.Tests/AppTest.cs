@@ -65,6 +65,7 @@ namespace VellaZo.PhoneBook.Tests
         {
             AuthService.Instance = null;
             Authenticator.Shared = null;
+            ZENLANIX.Client.Shared.GlobalSharedData.ClearCache();
             Host.Start(typeof(MainActivity), intent);
         }
 

@@ -11,12 +11,14 @@ using VellaZo.PhoneBook.Models.Auth;
 
 namespace VellaZo.PhoneBook.Server;
 
-/// <summary>The client's ApiResponse&lt;T&gt;: {"Success":true,"Payload":...} or with an "Error".</summary>
+/// <summary>The client's ApiResponse&lt;T&gt;: {"Success":true,"Payload":...} or with an "Error" (and, when it
+/// failed, the same message as its FaultInfo).</summary>
 public class ApiReply
 {
     public bool Success { get; set; }
     public object Payload { get; set; }
     [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public string Error { get; set; }
+    [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public object FaultInfo { get; set; }
 }
 
 /// <summary>One request: its query, body, the signed-in user (or null) and the server's state.</summary>
@@ -89,7 +91,7 @@ public static class Api
     };
 
     public static ApiReply Ok(object payload) => new() { Success = true, Payload = payload };
-    public static ApiReply Fail(string error, object payload = null) => new() { Success = false, Payload = payload, Error = error };
+    public static ApiReply Fail(string error, object payload = null) => new() { Success = false, Payload = payload, Error = error, FaultInfo = new { Message = error } };
     /// <summary>A call that worked but whose outcome is a refusal (wrong password or PIN, lock).</summary>
     static ApiReply Refused(object payload, string error) => new() { Success = true, Payload = payload, Error = error };
 

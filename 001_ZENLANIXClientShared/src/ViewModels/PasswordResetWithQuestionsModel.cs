@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using XLabs.Forms.Mvvm;
 using ZENLANIX.Client.Shared.Auth;
 using ZENLANIX.Client.Shared.Utils;
 
@@ -11,11 +10,8 @@ namespace ZENLANIX.Client.Shared.ViewModels
     /// <summary>
     /// Sets a new password by answering the user's security questions; success signs the user in.
     /// </summary>
-    public class PasswordResetWithQuestionsModel : ViewModel
+    public class PasswordResetWithQuestionsModel : PasswordFormModel
     {
-        private string email = SharedData.UserEmail;
-        private string newPassword;
-        private string confirmPassword;
         private List<ChallengeAnswer> questions;
 
         public PasswordResetWithQuestionsModel()
@@ -27,24 +23,6 @@ namespace ZENLANIX.Client.Shared.ViewModels
         public SimpleCommand LoadQuestionsCommand { get; private set; }
 
         public SimpleCommand ResetCommand { get; private set; }
-
-        public string Email
-        {
-            get { return email; }
-            set { SetProperty(ref email, value); }
-        }
-
-        public string NewPassword
-        {
-            get { return newPassword; }
-            set { SetProperty(ref newPassword, value); }
-        }
-
-        public string ConfirmPassword
-        {
-            get { return confirmPassword; }
-            set { SetProperty(ref confirmPassword, value); }
-        }
 
         public List<ChallengeAnswer> Questions
         {
@@ -72,30 +50,9 @@ namespace ZENLANIX.Client.Shared.ViewModels
 
         public async Task Reset()
         {
-            if (Questions == null || Questions.Any(q => !q.IsDate && string.IsNullOrWhiteSpace(q.Text)) || string.IsNullOrEmpty(NewPassword))
-            {
-                await MessageBox.ShowDialog("Please answer every question and enter a new password.", "Problem");
-                return;
-            }
-            if (NewPassword != ConfirmPassword)
-            {
-                await MessageBox.ShowDialog("New Password and Confirm Password are different!", "Problem");
-                return;
-            }
-
-            IsBusy = true;
-            var result = await AuthService.Instance.UpdatePasswordWithChallenge(Email.Trim(), NewPassword, Questions.Select(q => q.ToAnswer()).ToList());
-            IsBusy = false;
-
-            if (result.Payload)
-            {
-                await MessageBox.ShowDialog("Your password has been updated.", "Password Reset");
+            if (await Change(Questions != null && Questions.All(q => q.IsDate || !string.IsNullOrWhiteSpace(q.Text)), "Please answer every question and enter a new password.",
+                () => AuthService.Instance.UpdatePasswordWithChallenge(Email.Trim(), NewPassword, Questions.Select(q => q.ToAnswer()).ToList())))
                 Authenticator.Shared.AuthenticateAndStartInUIThread();
-            }
-            else
-            {
-                await MessageBox.ShowDialog("Failed to update password.\r\n" + result.Error, "Problem");
-            }
         }
     }
 

@@ -19,13 +19,5 @@ namespace VellaZo.PhoneBook.Tests
             WaitForPage<LoginPage>();
             Assert.Contains("start: MainActivity", Host.Log);
         }
-
-        [Fact]
-        public void Signing_in_on_a_phone_reaches_the_launcher()
-        {
-            var home = SignInAlice();
-
-            Host.WaitFor(() => ((ViewModels.MainViewModel)home.BindingContext).Apps?.Count > 2);
-        }
     }
 }

@@ -175,7 +175,8 @@ static class Program
     }
 
     static IEnumerable<string> Texts(Element element) =>
-        element is Label l ? new[] { l.Text } : ((IElementController)element).LogicalChildren.SelectMany(Texts).Where(t => !string.IsNullOrEmpty(t));
+        element is VisualElement v && !v.IsVisible ? new string[0]
+        : element is Label l ? new[] { l.Text } : ((IElementController)element).LogicalChildren.SelectMany(Texts).Where(t => !string.IsNullOrEmpty(t));
 
     static string CellText(Cell cell) => cell switch
     {

@@ -139,9 +139,9 @@ namespace VellaZo.PhoneBook.Tests
             More(TargetIdiom.Phone, "Calendar");
 
             var uri = Host.OpenedUris.Single().ToString();
-            var seconds = (DateTimeOffset.Now - new DateTimeOffset(2001, 1, 1, 0, 0, 0, TimeSpan.FromHours(12))).TotalSeconds;
+            var seconds = (DateTimeOffset.Now - new DateTimeOffset(2001, 1, 1, 0, 0, 0, TimeSpan.Zero)).TotalSeconds;
             Assert.StartsWith("calshow:", uri);
-            Assert.InRange(long.Parse(uri.Substring(8)), seconds - 60, seconds + 60);
+            Assert.InRange(long.Parse(uri.Substring(8)), seconds - 5, seconds + 5);
         }
 
         [Theory]

@@ -58,9 +58,9 @@ namespace VellaZo.PhoneBook.Views
 
 		public void OnCalendarCellTapped(object sender, EventArgs e)
 		{
-			// The reference instant is 2001-01-01 00:00 at +12:00, i.e. 2000-12-31 12:00 UTC;
+			// The reference instant is 2001-01-01 00:00 UTC;
 			// CALSHOW takes whole seconds since then.
-			DateTimeOffset egoStart = new DateTimeOffset(new DateTime(2001, 1, 1), new TimeSpan(12, 0, 0));
+			DateTimeOffset egoStart = new DateTimeOffset(new DateTime(2001, 1, 1), TimeSpan.Zero);
 			DateTimeOffset now = new DateTimeOffset(DateTime.Now);
 			TimeSpan delta = now.Subtract(egoStart);
 

@@ -265,6 +265,8 @@ public static class Api
             || u.FavouritePeople.Contains(p.ID) || u.RecentPeople.ContainsKey(p.ID)).ToList();
         var teamIds = people.Where(p => p.TeamId != null).Select(p => p.TeamId.Value)
             .Concat(u.FavouriteTeams).Concat(recentTeams).ToHashSet();
+        // And the active members of those teams, which the team pages read from the device's cache.
+        people = people.Union(c.S.People.Where(p => p.IsActive && p.TeamId != null && teamIds.Contains(p.TeamId.Value))).ToList();
         return Ok(new UserContactInfo
         {
             CurrentUserId = u.PersonId,

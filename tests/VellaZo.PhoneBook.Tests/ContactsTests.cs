@@ -102,6 +102,10 @@ namespace VellaZo.PhoneBook.Tests
         {
             OpenPhoneBook();
             Segment(1);
+            // A favourite team's members come with the user's info on a new device.
+            Open("Payroll");
+            Assert.Equal(new[] { "Daniel", "Emma" }, Host.Run(() => ((List<Person>)Find<ListView>(l => l.ItemsSource is List<Person>).ItemsSource).Select(p => p.FirstName).OrderBy(n => n)));
+            Host.Back();
             Open("IT Service Desk");
 
             TapRow<ContactMethod>(Find<ListView>(), m => m.Method == "Phone");
@@ -116,7 +120,7 @@ namespace VellaZo.PhoneBook.Tests
             WaitForPage<ContactTeamView>();
             Host.Back();
             Segment(2);
-            Shows("Employees", "  Chloe Martin | IT Service Desk (ITSD)", "Teams (T3)", "  IT Service Desk | ITSD (My Team)");
+            Shows("Employees", "  Chloe Martin | IT Service Desk (ITSD)", "Teams (T3)", "  IT Service Desk | ITSD (My Team)", "  Payroll | PAY");
 
             OpenPhoneBook(again: true);
             Segment(1);

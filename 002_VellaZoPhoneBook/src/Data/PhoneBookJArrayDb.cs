@@ -999,11 +999,12 @@ namespace VellaZo.PhoneBook.Data
         }
 
         /// <summary>
-        /// A later value for a name overwrites the earlier one. Nothing is saved here.
+        /// A later value for a name overwrites the earlier one. The queue is saved at once.
         /// </summary>
         public void QueueSetting(string settingName, string value)
         {
             OfflineQueue.Settings[settingName] = value;
+            SaveOfflineQueue();
         }
 
         /// <summary>

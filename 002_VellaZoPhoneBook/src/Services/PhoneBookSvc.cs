@@ -51,7 +51,7 @@ namespace VellaZo.PhoneBook.Services
                 return;
 
             // Server settings are pulled before the queue upload, so the mobile-data flags read by
-            // CheckNetworkStatus reflect server values where they differ.
+            // CheckNetworkStatus reflect server values where they differ and none is queued.
             await UpdateSettings();
             BackgroundQueueUpload();
         }
@@ -134,6 +134,7 @@ namespace VellaZo.PhoneBook.Services
                 recentSent = new List<ContactBase>(),
                 alertsRead = new List<long>(),
                 storiesRead = new List<long>(),
+                settingsSent = new List<string>(),
             };
 
             List<Task> tasks = new List<Task>();
@@ -222,6 +223,27 @@ namespace VellaZo.PhoneBook.Services
                 }
             }
 
+            if (CheckNetworkStatus(DataUsageCategory.Settings))
+            {
+                foreach (var item in Database.GetOfflineQueue().Settings.ToList())
+                {
+                    var t = Task.Run(async () =>
+                    {
+                        bool sent = await SendSetting(item.Key, item.Value);
+
+                        if (sent)
+                        {
+                            lock (actionsSent)
+                            {
+                                actionsSent.settingsSent.Add(item.Key);
+                            }
+                        }
+                    });
+
+                    tasks.Add(t);
+                }
+            }
+
             // Dequeueing waits until every send has finished, so the local queue is only changed
             // on this method's thread and only for items the server accepted.
             await Task.WhenAll(tasks);
@@ -246,6 +268,11 @@ namespace VellaZo.PhoneBook.Services
                 Database.DequeueRecentContact(item);
             }
 
+            foreach (var item in actionsSent.settingsSent)
+            {
+                Database.DequeueSetting(item);
+            }
+
             // The queue is persisted once after all dequeues. If the app stops before this line,
             // the sent items stay queued and are sent again next time.
             Database.SaveOfflineQueue();
@@ -262,7 +289,7 @@ namespace VellaZo.PhoneBook.Services
                 if (result.Success)
                 {
                     // save setting
-                    foreach (var s in result.Payload)
+                    foreach (var s in result.Payload.Where(s => !Database.GetOfflineQueue().Settings.ContainsKey(s.Name)))
                     {
                         Database.SaveSetting(s.Name, s.Value);
                     }
@@ -284,8 +311,8 @@ namespace VellaZo.PhoneBook.Services
             {
                 if (CheckNetworkStatus(DataUsageCategory.Settings))
                 {
-                    // A failed send is queued like an offline change. This method only queues
-                    // settings; the queue upload does not send them.
+                    // A failed send is queued like an offline change; the queue upload sends it
+                    // at the next sync.
                     if (!await SendSetting(settingName, value))
                     {
                         Database.QueueSetting(settingName, value);

@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -10,6 +11,7 @@ using Xamarin.Forms.Platform.Android;
 using XLabs.Ioc;
 using XLabs.Platform.Services;
 using XLabs.Platform.Services.Email;
+using ZENLANIX.Client.Shared.Auth;
 using ZENLANIX.Client.Shared.Services;
 using ZENLANIX.Client.Shared.Utils;
 
@@ -57,6 +59,15 @@ namespace VellaZo.PhoneBook.Droid
             var alertId = AlertIdOf(intent);
             if (alertId.HasValue)
                 App.Instance.NotifyNewAlert(alertId.Value);
+        }
+
+        /// <summary>
+        /// Every touch and key: the inactivity lock counts idle time from the last one.
+        /// </summary>
+        public override void OnUserInteraction()
+        {
+            base.OnUserInteraction();
+            InactivityHandler.LastActive = DateTime.Now;
         }
 
         /// <summary>

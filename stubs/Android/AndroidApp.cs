@@ -285,6 +285,7 @@ namespace Android.App
         protected virtual void OnNewIntent(Intent intent) { }
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
         public virtual void OnBackPressed() { Host.Write("back: leaves the app"); }
+        public virtual void OnUserInteraction() { }
 
         public virtual void StartActivityForResult(Intent intent, int requestCode)
         {

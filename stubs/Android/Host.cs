@@ -31,7 +31,7 @@ namespace AndroidStandIn
         public string Message { get; }
         public IReadOnlyList<string> Buttons { get; }
 
-        public void Press(string button) => Host.Run(() =>
+        public void Press(string button) => Host.Input(() =>
         {
             if (!Buttons.Contains(button))
                 throw new ArgumentException("No button \"" + button + "\" on " + this);
@@ -169,7 +169,10 @@ namespace AndroidStandIn
         });
 
         /// <summary>The device's back button.</summary>
-        public static void Back() => Run(() => { Write("back"); Activity.OnBackPressed(); });
+        public static void Back() => Input(() => { Write("back"); Activity.OnBackPressed(); });
+
+        /// <summary>A touch or key from the user, done on the UI thread after the running activity hears of it (OnUserInteraction), as Android's dispatch does.</summary>
+        public static void Input(Action action) => Run(() => { Activity?.OnUserInteraction(); action(); });
 
         public static void PressDialog(string button)
         {

@@ -58,8 +58,8 @@ static class Program
                 switch (words[0])
                 {
                     case "quit": return 0;
-                    case "tap": Host.Run(() => Pick(words).Tap?.Invoke()); break;
-                    case "type": Host.Run(() => Pick(words).Type?.Invoke(words.Length > 2 ? words[2] : "")); break;
+                    case "tap": Host.Input(() => Pick(words).Tap?.Invoke()); break;
+                    case "type": Host.Input(() => Pick(words).Type?.Invoke(words.Length > 2 ? words[2] : "")); break;
                     case "press": Host.PressDialog(line.Trim().Substring(6)); break;
                     case "back": Host.Back(); break;
                     case "net": Host.Network = Enum.Parse<HostNetwork>(words[1], true); break;

@@ -95,7 +95,7 @@ namespace VellaZo.PhoneBook.Tests
 
             foreach (var (id, index) in new[] { (2131361905, 2), (2131361904, 1), (2131361903, 0) })
             {
-                Host.Run(() => segments.FindViewById(id).PerformClick());
+                Host.Input(() => segments.FindViewById(id).PerformClick());
                 Assert.Equal(index, Find<SegmentedView>().SelectedIndex);
             }
         }
@@ -104,7 +104,7 @@ namespace VellaZo.PhoneBook.Tests
         public void Tapping_a_contact_row_opens_the_person()
         {
             OpenTile("Phone Book");
-            Host.Run(() => Native<RadioGroup>(Find<SegmentedView>()).FindViewById(Resource.Id.segment_favourites).PerformClick());
+            Host.Input(() => Native<RadioGroup>(Find<SegmentedView>()).FindViewById(Resource.Id.segment_favourites).PerformClick());
             var element = Find<CollapsoTableView>();
             var list = Native<ExpandableListView>(element);
             Host.WaitFor(() => list.IsGroupExpanded(0));
@@ -113,7 +113,7 @@ namespace VellaZo.PhoneBook.Tests
             Assert.True(list.IsGroupExpanded(1));
 
             var group = groups.FindIndex(g => g.Any(s => s.PrimaryDetail == "George Brown"));
-            Host.Run(() => list.PerformChildClick(group, groups[group].FindIndex(s => s.PrimaryDetail == "George Brown")));
+            Host.Input(() => list.PerformChildClick(group, groups[group].FindIndex(s => s.PrimaryDetail == "George Brown")));
             Assert.Equal("George Brown", WaitForPage<ContactPersonView>().Title);
         }
 
@@ -151,7 +151,7 @@ namespace VellaZo.PhoneBook.Tests
             SignIn(Alice, AlicePassword);
             WaitForPage<ContactsView>();
             var tabs = (MainViewTab)Host.VisiblePages.First();
-            Host.Run(() => tabs.CurrentPage = tabs.Children[3]);
+            Host.Input(() => tabs.CurrentPage = tabs.Children[3]);
 
             var cells = Host.Run(() => Find<TableView>().Root.SelectMany(s => s).Cast<FCTextCell>().ToList());
             Assert.All(cells, c => Assert.Equal(Android.Views.ViewStates.Visible, Host.CellViewOf(c).Visibility));

@@ -99,13 +99,13 @@ namespace VellaZo.PhoneBook.Tests
         protected void Type(string placeholder, string text)
         {
             var entry = Find<Entry>(e => e.Placeholder == placeholder);
-            Host.Run(() => entry.Text = text);
+            Host.Input(() => entry.Text = text);
         }
 
         protected void Tap(string buttonText)
         {
             var button = Find<Button>(b => b.Text == buttonText);
-            Host.Run(() => ((IButtonController)button).SendClicked());
+            Host.Input(() => ((IButtonController)button).SendClicked());
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace VellaZo.PhoneBook.Tests
         /// </summary>
         protected void TapRow<T>(ListView list, Func<T, bool> match)
         {
-            Host.Run(() =>
+            Host.Input(() =>
             {
                 var cells = list.TemplatedItems.ToList();
                 var row = cells.FindIndex(c => c.BindingContext is T item && match(item));
@@ -129,7 +129,7 @@ namespace VellaZo.PhoneBook.Tests
             Host.WaitFor(() => Host.Dialogs.Any(d => (d.Title + " " + d.Message).Contains(text)));
             var dialog = Host.Dialogs.Last(d => (d.Title + " " + d.Message).Contains(text));
             if (button != null)
-                Host.Run(() => dialog.Press(button));
+                dialog.Press(button);
             return dialog;
         }
 
@@ -149,7 +149,7 @@ namespace VellaZo.PhoneBook.Tests
         {
             Host.WaitFor(() => Host.CurrentPage is PinPage page && (title == null || page.Title == title));
             var pinPad = Find<PinPad>();
-            Host.Run(() => pinPad.Text = pin);
+            Host.Input(() => pinPad.Text = pin);
             Tap("Accept");
         }
 

@@ -98,7 +98,7 @@ namespace VellaZo.PhoneBook.Tests
             Host.WaitFor(() => Elements(Host.CurrentPage).OfType<DatePicker>().Any());
             var answer = Find<Entry>(e => e.Placeholder == null);
             var date = Find<DatePicker>();
-            Host.Run(() => { answer.Text = "Rex"; date.Date = new DateTime(1985, 3, 14); });
+            Host.Input(() => { answer.Text = "Rex"; date.Date = new DateTime(1985, 3, 14); });
             Type("New password", "Changed1!");
             Type("Confirm new password", "Changed1!");
             Tap("Reset password");
@@ -144,9 +144,13 @@ namespace VellaZo.PhoneBook.Tests
         }
 
         [Fact]
-        public void After_two_idle_minutes_the_pin_page_comes_up_over_the_app()
+        public void Input_restarts_the_idle_time_and_two_idle_minutes_bring_the_pin_page_over_the_app()
         {
-            SignInAlice();
+            OpenTile(SignInAlice(), "Settings");
+            InactivityHandler.LastActive = DateTime.Now.AddSeconds(-119);
+            Host.Back();
+            Assert.InRange(InactivityHandler.LastActive, DateTime.Now.AddSeconds(-5), DateTime.Now);
+
             InactivityHandler.LastActive = DateTime.Now.AddSeconds(-121);
 
             Host.WaitFor(() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() is PinPage);
@@ -162,7 +166,7 @@ namespace VellaZo.PhoneBook.Tests
             WaitForPage<SettingsView>();
             Server.Reset();
             var mobileData = Find<Switch>();
-            Host.Run(() => mobileData.IsToggled = false);
+            Host.Input(() => mobileData.IsToggled = false);
 
             WaitForPage<LoginPage>();
             Assert.Null(Host.Run(() => SharedData.DeviceAuthToken));

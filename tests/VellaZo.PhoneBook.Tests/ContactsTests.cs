@@ -51,7 +51,7 @@ namespace VellaZo.PhoneBook.Tests
             Shows("Employees", "  Alice Nguyen | IT Service Desk (ITSD)", "  Ben Carter | IT Service Desk (ITSD)", "  Chloe Martin | IT Service Desk (ITSD)",
                 "  George Brown | Marketing & Communications (MKTG)", "Teams (T3)", "  IT Service Desk | ITSD (My Team)", "  Payroll | PAY");
 
-            Host.Run(() => In<SearchBar>().Text = "ca");
+            Host.Input(() => In<SearchBar>().Text = "ca");
             Shows("Employees", "  Ben Carter | IT Service Desk (ITSD)", "Teams (T3)");
         }
 
@@ -69,7 +69,7 @@ namespace VellaZo.PhoneBook.Tests
             // A person's team comes into the recents with them.
             Shows("Employees", "  Ben Carter | IT Service Desk (ITSD)", "Teams (T3)", "  IT Service Desk | ITSD (My Team)", "  Payroll | PAY");
 
-            Host.Run(() => In<SearchBar>().Text = "pay");
+            Host.Input(() => In<SearchBar>().Text = "pay");
             Shows("Employees", "Teams (T3)", "  Payroll | PAY");
         }
 
@@ -226,13 +226,13 @@ namespace VellaZo.PhoneBook.Tests
         private void Search(string text)
         {
             var bar = In<SearchBar>();
-            Host.Run(() => { bar.Text = text; ((ISearchBarController)bar).OnSearchButtonPressed(); });
+            Host.Input(() => { bar.Text = text; ((ISearchBarController)bar).OnSearchButtonPressed(); });
         }
 
         private void Segment(int index)
         {
             var radios = (RadioGroup)((SegmentedControlRenderer)Host.RendererOf(In<SegmentedView>())).Control;
-            Host.Run(() => ((RadioButton)radios.GetChildAt(index)).PerformClick());
+            Host.Input(() => ((RadioButton)radios.GetChildAt(index)).PerformClick());
         }
 
         private ExpandableListView Expando() => ((ExpandableListViewRenderer)Host.RendererOf(contacts.ContactList)).Control;

@@ -32,8 +32,8 @@ namespace VellaZo.PhoneBook.Tests
             var page = WaitForPage<SettingsView>();
             var switches = Host.Run(() => Elements(page).OfType<Switch>().ToList());
             var picker = Find<Picker>();
-            Host.Run(() => switches[0].IsToggled = false);
-            Host.Run(() => picker.SelectedIndex = 1);
+            Host.Input(() => switches[0].IsToggled = false);
+            Host.Input(() => picker.SelectedIndex = 1);
 
             Host.WaitFor(() => ServerSetting("ContactGroup-0") == "Teams (T3)" && ServerSetting("DownloadContactsUsingMobileData") == "False");
             Assert.Equal("Teams (T3)", Setting("ContactGroup-0"));
@@ -41,7 +41,7 @@ namespace VellaZo.PhoneBook.Tests
             Assert.Equal("False", Setting("DownloadContactsUsingMobileData"));
 
             Host.Network = HostNetwork.None;
-            Host.Run(() => switches[2].IsToggled = false);
+            Host.Input(() => switches[2].IsToggled = false);
             Assert.Equal("False", Setting("DownloadAlertsUsingMobileData"));
             Assert.NotEqual("False", ServerSetting("DownloadAlertsUsingMobileData"));
 
@@ -95,8 +95,8 @@ namespace VellaZo.PhoneBook.Tests
             var vm = (FeedbackViewModel)WaitForPage<FeedbackView>().BindingContext;
             var picker = Find<Picker>();
             var thumbs = Find<Switch>();
-            Host.Run(() => picker.SelectedItem = "News");
-            Host.Run(() => thumbs.IsToggled = false);
+            Host.Input(() => picker.SelectedItem = "News");
+            Host.Input(() => thumbs.IsToggled = false);
             Write("The news page is slow");
             Tap("Send");
 
@@ -176,7 +176,10 @@ namespace VellaZo.PhoneBook.Tests
             Loaded(WaitForPage<HomePage>());
 
             Host.WaitFor(() => QueueFile() is JObject q && !q["FavouriteContacts"].Any() && !q["RecentContacts"].Any()
-                && !q["ReadAlerts"].Any() && !q["ReadStories"].Any());
+                && !q["ReadAlerts"].Any() && !q["ReadStories"].Any() && !q["Settings"].Any());
+            // The setting changed offline wins over the server's older value, on both.
+            Assert.Equal("False", ServerSetting("DownloadAlertsUsingMobileData"));
+            Assert.Equal("False", Setting("DownloadAlertsUsingMobileData"));
             var user = ServerUser();
             Assert.Contains(3L, user.FavouriteTeams);
             Assert.Contains(103L, user.RecentPeople.Keys);
@@ -186,8 +189,9 @@ namespace VellaZo.PhoneBook.Tests
         }
 
         /// <summary>
-        /// On mobile data with news kept to WiFi (Alice's setting), story reads wait; a contact the
-        /// server does not know is refused and stays queued, while the rest leave the queue.
+        /// On mobile data with news kept to WiFi (Alice's setting) and alerts too (the queued one),
+        /// story and alert reads wait; a contact the server does not know is refused and stays
+        /// queued, while the rest leave the queue.
         /// </summary>
         [Fact]
         public void Queue_upload_keeps_what_the_rules_hold_back_or_the_server_refuses()
@@ -201,10 +205,11 @@ namespace VellaZo.PhoneBook.Tests
             EnterPin(AlicePin);
             Loaded(WaitForPage<HomePage>());
 
-            Host.WaitFor(() => QueueFile() is JObject q && !q["FavouriteContacts"].Any() && !q["ReadAlerts"].Any());
+            Host.WaitFor(() => QueueFile() is JObject q && !q["FavouriteContacts"].Any() && !q["Settings"].Any());
             var queue = QueueFile();
             Assert.Equal(999, (long)queue["RecentContacts"].Single()["ID"]);
             Assert.Equal(2, (int)queue["ReadStories"]["2"]);
+            Assert.Equal(2, (long)queue["ReadAlerts"].Single());
             Assert.Empty(ServerUser().ReadNews);
         }
 
@@ -251,13 +256,13 @@ namespace VellaZo.PhoneBook.Tests
         private void Search(string text)
         {
             var bar = Find<SearchBar>();
-            Host.Run(() => { bar.Text = text; ((ISearchBarController)bar).OnSearchButtonPressed(); });
+            Host.Input(() => { bar.Text = text; ((ISearchBarController)bar).OnSearchButtonPressed(); });
         }
 
         private void Write(string text)
         {
             var editor = Find<Editor>();
-            Host.Run(() => editor.Text = text);
+            Host.Input(() => editor.Text = text);
         }
 
         private static string Setting(string key) => App.Instance.Svc.GetSetting(key, null);

@@ -150,7 +150,7 @@ namespace VellaZo.PhoneBook.Tests
         public void Ios_tablet_list_rows_open_in_the_detail_pane(int tab, Type detail)
         {
             var shell = SignInOn<MainViewTab>("iOS", TargetIdiom.Tablet);
-            Host.Run(() => shell.CurrentPage = shell.Children[tab]);
+            Host.Input(() => shell.CurrentPage = shell.Children[tab]);
             var list = Shown<ListView>();
             Host.WaitFor(() => list.TemplatedItems.Count > 0);
 
@@ -169,7 +169,7 @@ namespace VellaZo.PhoneBook.Tests
             var rows = (ExpandableListView)Host.Run(() => ((ViewRenderer<CollapsoTableView, ExpandableListView>)Host.RendererOf(Shown<CollapsoTableView>())).Control);
             Host.WaitFor(() => rows.ExpandableListAdapter?.GetChildrenCount(0) > 1);
 
-            Host.Run(() => rows.PerformChildClick(0, 1));
+            Host.Input(() => rows.PerformChildClick(0, 1));
 
             Host.WaitFor(() => Host.CurrentPage is ContactPersonView);
         }
@@ -213,7 +213,7 @@ namespace VellaZo.PhoneBook.Tests
         /// </summary>
         private static void Filter(int index)
         {
-            Host.Run(() => ((RadioButton)((ViewRenderer<SegmentedView, RadioGroup>)Host.RendererOf(Shown<SegmentedView>())).Control.GetChildAt(index)).PerformClick());
+            Host.Input(() => ((RadioButton)((ViewRenderer<SegmentedView, RadioGroup>)Host.RendererOf(Shown<SegmentedView>())).Control.GetChildAt(index)).PerformClick());
         }
 
         private static void Menu(MainViewMasterDetail shell, string item)
@@ -227,7 +227,7 @@ namespace VellaZo.PhoneBook.Tests
         private void More(TargetIdiom idiom, string cell)
         {
             var shell = SignInOn<MainViewTab>("iOS", idiom);
-            Host.Run(() => shell.CurrentPage = shell.Children[3]);
+            Host.Input(() => shell.CurrentPage = shell.Children[3]);
             var table = Shown<TableView>();
             Host.Run(() => ((ITableViewController)table).Model.RowSelected(table.Root.SelectMany(s => s).Single(c => ((TextCell)c).Text == cell)));
         }

@@ -49,7 +49,10 @@ namespace AndroidStandIn
         public static TargetIdiom Idiom { get => idiom; set { idiom = value; Device.SetIdiom(value); } }
         static TargetIdiom idiom = TargetIdiom.Phone;
         public static bool OsPin { get; set; }
-        public static HostNetwork Network { get; set; } = HostNetwork.WiFi;
+        /// <summary>With none, the app's connections fail as on a device without a network: they go through a proxy on a port that refuses them.</summary>
+        public static HostNetwork Network { get => network; set { network = value; System.Net.WebRequest.DefaultWebProxy = value == HostNetwork.None ? new System.Net.WebProxy("http://127.0.0.1:9") : systemProxy; } }
+        static HostNetwork network = HostNetwork.WiFi;
+        static readonly System.Net.IWebProxy systemProxy = System.Net.WebRequest.DefaultWebProxy;
         public static HashSet<string> InstalledPackages { get; private set; } = new HashSet<string>();
         public static string DataDir { get; private set; }
         public static string AndroidId { get; private set; }

@@ -9,6 +9,7 @@ using IExpandableListAdapter = Android.Widget.IExpandableListAdapter;
 using RadioButton = Android.Widget.RadioButton;
 using RadioGroup = Android.Widget.RadioGroup;
 using TextView = Android.Widget.TextView;
+using Intent = Android.Content.Intent;
 using AndroidStandIn;
 using Xamarin.Forms;
 using AView = Android.Views.View;
@@ -24,7 +25,7 @@ static class Program
         var files = args.Where(a => !a.StartsWith("--")).ToList();
         if (files.Count == 0)
         {
-            Console.Error.WriteLine("usage: AndroidRunner <app.dll> [data dir] [--tablet] [--ios] [--mobile|--offline] [--ospin]");
+            Console.Error.WriteLine("usage: AndroidRunner <app.dll> [data dir] [--tablet] [--ios] [--mobile|--offline] [--ospin] [--installed=PACKAGE,...] [--alert=N]");
             return 2;
         }
         var appPath = Path.GetFullPath(files[0]);
@@ -42,12 +43,17 @@ static class Program
         if (args.Contains("--mobile")) Host.Network = HostNetwork.Mobile;
         if (args.Contains("--offline")) Host.Network = HostNetwork.None;
         Host.OsPin = args.Contains("--ospin");
+        Host.InstalledPackages.UnionWith(Option(args, "--installed=")?.Split(',') ?? new string[0]);
         Host.Logged += line => Console.WriteLine("> " + line);
         Console.WriteLine("device storage: " + Host.DataDir);
 
-        Host.Start(AssemblyLoadContext.Default.LoadFromAssemblyPath(appPath));
+        var app = AssemblyLoadContext.Default.LoadFromAssemblyPath(appPath);
+        // A tapped alert notification starts or reaches the activity with the alert's ID as the app's Config names the extra.
+        Intent AlertNotification(string id) => new Intent().PutExtra((string)app.GetTypes().Single(t => t.Name == "Config").GetField("ExtraKeys_AlertId").GetValue(null), long.Parse(id));
+        var alert = Option(args, "--alert=");
+        Host.Start(app, alert == null ? null : AlertNotification(alert));
         Settle();
-        Console.WriteLine("commands: list | tap N | type N text | press BUTTON | back | net wifi|mobile|none | pin on|off | quit");
+        Console.WriteLine("commands: list | tap N | type N text | press BUTTON | back | alert N | net wifi|mobile|none | pin on|off | quit");
         string line;
         while ((line = Console.ReadLine()) != null)
         {
@@ -62,6 +68,7 @@ static class Program
                     case "type": Host.Input(() => Pick(words).Type?.Invoke(words.Length > 2 ? words[2] : "")); break;
                     case "press": Host.PressDialog(line.Trim().Substring(6)); break;
                     case "back": Host.Back(); break;
+                    case "alert": Host.Deliver(AlertNotification(words[1])); break;
                     case "net": Host.Network = Enum.Parse<HostNetwork>(words[1], true); break;
                     case "pin": Host.OsPin = words[1] == "on"; break;
                     default: Console.WriteLine("unknown command"); continue;
@@ -72,6 +79,8 @@ static class Program
         }
         return 0;
     }
+
+    static string Option(string[] args, string name) => args.FirstOrDefault(a => a.StartsWith(name))?.Substring(name.Length);
 
     static Item Pick(string[] words) =>
         words.Length > 1 && int.TryParse(words[1], out var n) && n >= 1 && n <= items.Count ? items[n - 1] : throw new ArgumentException("no item " + string.Join(" ", words.Skip(1)));
@@ -120,6 +129,7 @@ static class Program
             case Label label: Add(label.Text ?? label.FormattedText?.ToString(), tap == null ? null : () => tap.SendTapped(label)); return;
             case Button button: Add("button " + button.Text + (control is TextView { CompoundDrawables: var images } && images[0] != null ? " (image)" : ""), () => ((IButtonController)button).SendClicked()); return;
             case Entry entry: Add($"entry \"{entry.Placeholder}\": {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}", null, t => { entry.Text = t; entry.SendCompleted(); }); return;
+            case WebView web: Add("web " + (web.Source is UrlWebViewSource url ? url.Url : (web.Source as HtmlWebViewSource)?.Html)); return;
             case Editor editor: Add("editor: " + editor.Text, null, t => editor.Text = t); return;
             case SearchBar search: Add($"search \"{search.Placeholder}\": {search.Text}", null, t => { search.Text = t; ((ISearchBarController)search).OnSearchButtonPressed(); }); return;
             case DatePicker date: Add("date " + date.Date.ToString("yyyy-MM-dd"), null, t => date.Date = DateTime.Parse(t)); return;

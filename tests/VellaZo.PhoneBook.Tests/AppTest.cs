@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Android.Content;
 using AndroidStandIn;
 using VellaZo.PhoneBook.Droid;
@@ -72,6 +73,11 @@ namespace VellaZo.PhoneBook.Tests
             ZENLANIX.Client.Shared.GlobalSharedData.ClearCache();
             Host.Start(typeof(MainActivity), intent);
         }
+
+        /// <summary>
+        /// What the server replacement holds now.
+        /// </summary>
+        protected Store Store() => (Store)typeof(ServerHost).GetField("store", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Server);
 
         protected T WaitForPage<T>() where T : Page
         {

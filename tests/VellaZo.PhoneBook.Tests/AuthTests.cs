@@ -3,6 +3,7 @@ using System.Linq;
 using AndroidStandIn;
 using VellaZo.PhoneBook.ViewModels;
 using VellaZo.PhoneBook.Views;
+using VellaZo.PhoneBook.Server;
 using Xamarin.Forms;
 using Xunit;
 using ZENLANIX.Client.Shared;
@@ -69,12 +70,13 @@ namespace VellaZo.PhoneBook.Tests
         public void Offline_a_later_start_takes_the_stored_pin_and_no_other()
         {
             SignInBenAndSetPin();
-            Environment.SetEnvironmentVariable("VELLAZO_API_ROOT", "https://127.0.0.1:1/umbraco/api/");
+            Host.Network = HostNetwork.None;
 
             Start();
             EnterPin("1357");
             Dialog("PIN validation failed.", "OK");
             Assert.IsType<PinPage>(Host.CurrentPage);
+            Assert.Equal(0, Store().FindUser(Ben).FailedPins);
             EnterPin(BenPin);
 
             WaitForPage<HomePage>();

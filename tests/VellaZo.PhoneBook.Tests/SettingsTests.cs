@@ -267,8 +267,6 @@ namespace VellaZo.PhoneBook.Tests
 
         private static string Setting(string key) => App.Instance.Svc.GetSetting(key, null);
 
-        private Store Store() => (Store)typeof(ServerHost).GetField("store", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Server);
-
         private User ServerUser() => Store().FindUser(Alice);
 
         private string ServerSetting(string key) => ServerUser().Settings.GetValueOrDefault(key);

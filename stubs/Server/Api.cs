@@ -281,13 +281,15 @@ public static class Api
 
     // ---- News, alerts
 
-    static ApiReply GetNews(Call c) =>
-        Ok(c.S.News.OrderByDescending(s => s.CreateDate).Select(s =>
-        {
-            var x = JObject.FromObject(s, JsonSerializer.Create(Json));
-            x["IsNew"] = !c.User.ReadNews.Contains(s.ID);
-            return x;
-        }).ToList());
+    static ApiReply GetNews(Call c) => Ok(WithIsNew(c.S.News.OrderByDescending(s => s.CreateDate), s => s.ID, c.User.ReadNews));
+
+    /// <summary>Each item as sent, with IsNew while the user has not read it.</summary>
+    static List<JObject> WithIsNew<T>(IEnumerable<T> items, Func<T, long> id, HashSet<long> read) => items.Select(i =>
+    {
+        var x = JObject.FromObject(i, JsonSerializer.Create(Json));
+        x["IsNew"] = !read.Contains(id(i));
+        return x;
+    }).ToList();
 
     static ApiReply MarkNewsRead(Call c)
     {
@@ -300,13 +302,7 @@ public static class Api
         return Ok(story.TotalNumberOfViews);
     }
 
-    static ApiReply GetAlerts(Call c) =>
-        Ok(c.S.Alerts.OrderByDescending(a => a.CreateDate).Select(a =>
-        {
-            var x = JObject.FromObject(a, JsonSerializer.Create(Json));
-            x["IsNew"] = !c.User.ReadAlerts.Contains(a.ID);
-            return x;
-        }).ToList());
+    static ApiReply GetAlerts(Call c) => Ok(WithIsNew(c.S.Alerts.OrderByDescending(a => a.CreateDate), a => a.ID, c.User.ReadAlerts));
 
     static ApiReply MarkAlertRead(Call c)
     {

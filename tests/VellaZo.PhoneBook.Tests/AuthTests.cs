@@ -156,9 +156,22 @@ namespace VellaZo.PhoneBook.Tests
             InactivityHandler.LastActive = DateTime.Now.AddSeconds(-121);
 
             Host.WaitFor(() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() is PinPage);
+            Host.Back();
             EnterPin(AlicePin, "Enter PIN");
 
             Host.WaitFor(() => Application.Current.MainPage.Navigation.ModalStack.Count == 0 && Host.CurrentPage is HomePage);
+        }
+
+        [Fact]
+        public void With_an_OS_PIN_a_later_start_of_a_user_no_longer_active_goes_to_sign_in()
+        {
+            Host.OsPin = true;
+            SignInAlice();
+            Store().FindUser(Alice).Active = false;
+
+            Start();
+            Dialog("Couldn't validate user.", "OK");
+            WaitForPage<LoginPage>();
         }
 
         [Fact]

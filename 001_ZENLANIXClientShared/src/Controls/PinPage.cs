@@ -53,7 +53,7 @@ namespace ZENLANIX.Client.Shared.Controls {
 		public bool BlockBackButton { get; set; }
 
 		protected override bool OnBackButtonPressed() {
-			return BlockBackButton == false;
+			return BlockBackButton;
 		}
 
 		Button ok, cancel;

@@ -131,11 +131,14 @@ namespace VellaZo.PhoneBook.Tests
         [Theory]
         [InlineData(HostNetwork.None, "True")]
         [InlineData(HostNetwork.Mobile, "False")]
-        public void Without_usable_network_the_search_asks_then_searches_the_cache(HostNetwork network, string contactsOnMobile)
+        [InlineData(HostNetwork.WiFi, "True")]
+        public void Without_usable_network_or_server_the_search_asks_then_searches_the_cache(HostNetwork network, string contactsOnMobile)
         {
             OpenPhoneBook();
             Host.Run(() => App.Instance.Svc.SaveSetting("DownloadContactsUsingMobileData", contactsOnMobile));
             Host.Network = network;
+            if (network == HostNetwork.WiFi)
+                System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:9"); // the server can't be reached
 
             Search("car");
             Dialog("Offline Search", "No");
@@ -144,6 +147,39 @@ namespace VellaZo.PhoneBook.Tests
             Search("car");
             Dialog("Offline Search", "Yes");
             Shows("Employees (1 of 1)", "  Ben Carter | IT Service Desk (ITSD)", "Teams (T3)");
+        }
+
+        [Fact]
+        public void A_search_caches_each_found_person_once_and_unlinks_the_members_a_found_team_no_longer_has()
+        {
+            OpenPhoneBook();
+            Search("marketing");
+            Shows("Employees", "Teams (T3) (1 of 1)", "  Marketing & Communications | MKTG");
+            Assert.Equal(new[] { 106L, 107, 108 }, Host.Run(() => App.Instance.Svc.GetTeamMembers(3).Select(p => p.ID).OrderBy(id => id)));
+
+            foreach (var person in Store().People.Where(p => p.TeamId == 2))
+                person.TeamId = 3;
+            Search("payroll");
+            Shows("Employees", "Teams (T3) (1 of 1)", "  Payroll | PAY");
+            Assert.Empty(Host.Run(() => App.Instance.Svc.GetTeamMembers(2)));
+        }
+
+        [Fact]
+        public void Collapsing_a_group_fades_only_the_rows_it_shows()
+        {
+            OpenPhoneBook();
+            Search("it");
+            Shows("Employees (2 of 5)", "  Daniel Smith | Payroll (PAY)", "  Hannah Smith | Marketing & Communications (MKTG)",
+                "Teams (T3) (1 of 1)", "  IT Service Desk | ITSD (My Team)");
+
+            // A row of the employees scrolled away is recycled for the team.
+            var adapter = Host.Run(() => Expando().ExpandableListAdapter);
+            var row = Host.Run(() => adapter.GetChildView(0, 0, false, null, Expando()));
+            Host.Run(() => adapter.GetChildView(1, 0, true, row, Expando()));
+            Host.Input(() => Expando().PerformGroupClick(0));
+
+            Host.WaitFor(() => !Expando().IsGroupExpanded(0));
+            Assert.Equal(1, row.Alpha);
         }
 
         [Fact]

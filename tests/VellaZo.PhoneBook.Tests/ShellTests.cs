@@ -162,7 +162,9 @@ namespace VellaZo.PhoneBook.Tests
         [Fact]
         public void Ios_tablet_contact_rows_open_in_the_detail_pane()
         {
-            SignInOn<MainViewTab>("iOS", TargetIdiom.Tablet);
+            var shell = SignInOn<MainViewTab>("iOS", TargetIdiom.Tablet);
+            // Each tab's detail pane holds its own empty page.
+            Assert.All(shell.Children.Cast<MasterDetailPage>(), tab => Assert.Same(tab.Detail, ((NavigationPage)tab.Detail).RootPage.Parent));
             var contacts = (XLabs.Forms.Mvvm.ViewModel)Shown<CollapsoTableView>().BindingContext;
             Host.WaitFor(() => !contacts.IsBusy);
             Filter(1);

@@ -839,7 +839,7 @@ namespace VellaZo.PhoneBook.Data
                     {
                         foreach (var p in item.Members)
                         {
-                            if (_peopleJ.FirstOrDefault(j => (long)j["ID"] == p.ID) == null)
+                            if (_peopleJ.FirstOrDefault(j => (long)j["ID"] == p.ID) == null && !newPeople.Any(x => x.ID == p.ID))
                             {
                                 newPeople.Add(p);
                                 somethingNew = true;
@@ -856,7 +856,7 @@ namespace VellaZo.PhoneBook.Data
                         long r = 0;
                         long.TryParse(p["TeamId"].ToString(), out r);
                         return r == item.ID;
-                    });
+                    }).ToList();
                     for (int i = 0; i < localTeammembersJ.Count(); i++)
                     {
                         var localTeamPersonJ = localTeammembersJ.Skip(i).FirstOrDefault();

@@ -738,8 +738,8 @@ namespace VellaZo.PhoneBook.Services
 
             // Try live server first, then fall back to local db
             PhoneBookSummary result = null;
-            // This flag turns false once a request is made, even one that fails. Only having no
-            // usable network leads to the offline prompt.
+            // This flag turns false once the server answers the search. Having no usable network,
+            // or a failed request, leads to the offline prompt.
             bool serverSearchFailed = true;
 
             if (CheckNetworkStatus(DataUsageCategory.Contacts))
@@ -751,7 +751,7 @@ namespace VellaZo.PhoneBook.Services
                 };
                 var response = await Execute<PhoneBookSummary>("Contacts/Search", HttpMethod.Get, data);
 
-                serverSearchFailed = false;
+                serverSearchFailed = !response.Success;
                 if (response.Success)
                 {
                     // Cache results

@@ -68,6 +68,7 @@ namespace VellaZo.PhoneBook.ViewModels
                 if (value == IsFavourite)
                     return;
                 _model.IsFavourite = value;
+                NotifyPropertyChanged(() => IsFavourite);
                 // The button text is derived from IsFavourite, so it must be notified as well.
                 NotifyPropertyChanged(() => AddRemoveFavouriteText);
             }

@@ -184,7 +184,7 @@ namespace VellaZo.PhoneBook.ViewModels
                                                 fragA = fragments[0].ToLower();
                                                 fragB = fragments[1].ToLower();
                                             }
-                                            var counter = result.Teams.Count(tt => tt.Name.ToLower().Contains(fragA) || tt.Name.ToLower().Contains(fragA) || tt.T3Code.ToLower().Contains(fragB) || tt.T3Code.ToLower().Contains(fragB));
+                                            var counter = result.Teams.Count(tt => (tt.Name.ToLower().Contains(fragA) || tt.T3Code.ToLower().Contains(fragA)) && (tt.Name.ToLower().Contains(fragB) || tt.T3Code.ToLower().Contains(fragB)));
                                          
                                         item.GroupSummary = string.Format("({0} of {1})", counter, result.TotalTeams);
                                     }

@@ -28,8 +28,8 @@ namespace VellaZo.PhoneBook.Views
 
             _collapsoTableView = ViewFactory.CreatePage<ContactsViewModel, ContactsView>() as ContactsView;
 
-            _favouritesView = new FCNavigationPage(_collapsoTableView) {Title = "FAVOURITES" };
-            _recentView = new FCNavigationPage(_collapsoTableView) {Title = "RECENT" };
+            _favouritesView = new FCNavigationPage(ViewFactory.CreatePage<ContactsViewModel, ContactsView>() as ContactsView) {Title = "FAVOURITES" };
+            _recentView = new FCNavigationPage(ViewFactory.CreatePage<ContactsViewModel, ContactsView>() as ContactsView) {Title = "RECENT" };
             _allView = new FCNavigationPage(_collapsoTableView) {Title = "SEARCH ALL"};
 
             Children.Add(_allView);
@@ -41,6 +41,8 @@ namespace VellaZo.PhoneBook.Views
 
         void ContactsTabView_CurrentPageChanged()
         {
+            // Each tab has its own list; the filter is set on the one shown.
+            _collapsoTableView = (ContactsView)((NavigationPage)CurrentPage).RootPage;
             if (CurrentPage == _allView)
             {
                 ((_collapsoTableView.BindingContext as ContactsViewModel)).SelectedFilter = 0;

@@ -85,7 +85,7 @@ namespace VellaZo.PhoneBook.Views
 				{
 					BackgroundColor = Color.Black,
 					Master = new FCNavigationPage(newsView) { Title = newsView.Title },
-					Detail = new FCNavigationPage(emptyDetailView),
+					Detail = new FCNavigationPage(new EmptyDetailView()),
 					Title = "News",
 					Icon = "TabNews.png"
 				};
@@ -93,7 +93,7 @@ namespace VellaZo.PhoneBook.Views
 				{
 					BackgroundColor = Color.Black,
 					Master = new FCNavigationPage(alertsView) { Title = alertsView.Title },
-					Detail = new FCNavigationPage(emptyDetailView),
+					Detail = new FCNavigationPage(new EmptyDetailView()),
 					Title = "Alerts",
 					Icon = "TabAlerts.png"
 				};
@@ -101,7 +101,7 @@ namespace VellaZo.PhoneBook.Views
 				{
 					BackgroundColor = Color.Black,
 					Master = new FCNavigationPage(moreView) { Title = moreView.Title },
-					Detail = new FCNavigationPage(emptyDetailView),
+					Detail = new FCNavigationPage(new EmptyDetailView()),
 					Title = "More",
 					Icon = "TabMore.png"
 				};

@@ -149,8 +149,8 @@ namespace VellaZo.PhoneBook.Droid.Renderers
         private ContactListHeaderViewModel[] _headers;
         private View[] _headerViews;
         /// <summary>
-        /// Each child view handed out is recorded under its group position, so the renderer can
-        /// fade that group's rows before collapsing it.
+        /// Each child view handed out is recorded under the group position it shows, so the
+        /// renderer can fade that group's rows before collapsing it.
         /// </summary>
         public Dictionary<int, List<View>> ChildViews = new Dictionary<int, List<View>>();
 
@@ -240,6 +240,9 @@ namespace VellaZo.PhoneBook.Droid.Renderers
             if (!ChildViews.ContainsKey(groupPosition))
                 ChildViews.Add(groupPosition, new List<View>());
 
+            // A recycled view is recorded only under the group it now shows.
+            foreach (var views in ChildViews.Values)
+                views.Remove(cachedView);
             ChildViews[groupPosition].Add(cachedView);
             return cachedView;
         }

@@ -14,8 +14,8 @@ namespace VellaZo.PhoneBook.Droid.Renderers
     {
         protected override global::Android.Views.View GetCellCore(Cell item, global::Android.Views.View convertView, ViewGroup parent, Context context)
         {
-            // convertView contains the cell view.
-            var res = base.GetCellCore(item, convertView, parent, context) as ViewGroup;
+            // convertView contains the cell view; one collapsed for an empty cell is not reused.
+            var res = base.GetCellCore(item, convertView?.Visibility == ViewStates.Gone ? null : convertView, parent, context) as ViewGroup;
             // Rows whose TextCell text is null or empty collapse to nothing. If the base view is
             // not a ViewGroup, res is null and is returned unchanged.
             if (item is TextCell && string.IsNullOrEmpty((item as TextCell).Text) && res != null)

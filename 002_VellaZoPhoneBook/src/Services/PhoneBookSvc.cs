@@ -778,8 +778,7 @@ namespace VellaZo.PhoneBook.Services
                 }
             }
 
-            // A failed server search, or a declined offline search, returns an empty summary
-            // instead of null.
+            // A declined offline search returns an empty summary instead of null.
             if (result == null)
             {
                 result = new PhoneBookSummary();

@@ -114,7 +114,8 @@ namespace Android.Views
         public int BackgroundResource { get; private set; }
         public Color? BackgroundColor { get; private set; }
         public Android.Content.Res.Resources Resources => Context.Resources;
-        public Bitmap DrawingCache => new Bitmap(Width, Height);
+        public bool DrawingCacheEnabled { get; set; }
+        public Bitmap DrawingCache => DrawingCacheEnabled ? new Bitmap(Width, Height) : null;
         /// <summary>The last drag started from this view (StartDrag).</summary>
         public ClipData DragData { get; private set; }
         public DragShadowBuilder DragShadow { get; private set; }

@@ -61,6 +61,13 @@ namespace VellaZo.PhoneBook.Droid.Renderers
             }
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Element != null)
+                Element.ItemsSourceChanged -= Element_ItemsSourceChanged;
+            base.Dispose(disposing);
+        }
+
         void _expando_ChildClick (object sender, ExpandableListView.ChildClickEventArgs e)
         {
             // Positions index ItemsSource in the same key order the adapter captured, so the order
@@ -162,7 +169,8 @@ namespace VellaZo.PhoneBook.Droid.Renderers
         protected Dictionary<ContactListHeaderViewModel, List<ContactSummaryViewModel>> DataList { get; set; }
 
         /// <summary>
-        /// Captures the key order and starts an empty header view cache, one slot per group.
+        /// Captures the key order and sizes the header view cache to one slot per group, keeping
+        /// the headers already shown.
         /// </summary>
         public void Initialise(Dictionary<ContactListHeaderViewModel, List<ContactSummaryViewModel>> newList)
         {
@@ -171,7 +179,7 @@ namespace VellaZo.PhoneBook.Droid.Renderers
             if (newList != null)
             {
                 _headers = newList.Keys.ToArray();
-                _headerViews = new View[_headers.Length];
+                Array.Resize(ref _headerViews, _headers.Length);
             }
         }
             

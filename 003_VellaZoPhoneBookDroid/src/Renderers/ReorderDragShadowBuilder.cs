@@ -12,8 +12,9 @@ namespace VellaZo.PhoneBook.Droid.Renderers
         public ReorderDragShadowBuilder(View v)
             : base(v)
         {
-			// The view's drawing cache must exist when this is built, since it is the only bitmap
+			// The view's drawing cache is turned on so that it exists, since it is the only bitmap
 			// the shadow draws.
+			v.DrawingCacheEnabled = true;
 			Bitmap _bit = v.DrawingCache;
 			_shadow = new BitmapDrawable (_bit);
 

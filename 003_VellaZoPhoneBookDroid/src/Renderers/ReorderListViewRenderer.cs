@@ -15,6 +15,10 @@ namespace VellaZo.PhoneBook.Droid.Renderers
         {
             base.OnElementChanged(e);
 
+            // The native list is kept across elements, so the handler is added for the first only.
+            if (e.OldElement != null)
+                return;
+
             var listView = Control as global::Android.Widget.ListView;
             // The pressed row's position is sent as plain text labelled "List", so a drop handler
             // reads it back as a string.

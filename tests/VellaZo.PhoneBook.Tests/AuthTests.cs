@@ -14,7 +14,7 @@ using ZENLANIX.Client.Shared.Views;
 namespace VellaZo.PhoneBook.Tests
 {
     /// <summary>
-    /// Sign-in, PIN and password jobs (J2-J8) and the rules they rest on.
+    /// Sign-in, PIN and password jobs and the rules they rest on.
     /// </summary>
     public class AuthTests : AppTest
     {

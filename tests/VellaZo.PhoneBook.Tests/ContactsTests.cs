@@ -31,7 +31,7 @@ namespace VellaZo.PhoneBook.Tests
         }
 
         [Fact]
-        public void J9_searching_all_shows_the_servers_people_and_teams_grouped_with_counts()
+        public void Searching_all_shows_the_servers_people_and_teams_grouped_with_counts()
         {
             OpenPhoneBook();
 
@@ -43,7 +43,7 @@ namespace VellaZo.PhoneBook.Tests
         }
 
         [Fact]
-        public void J10_favourites_are_the_users_own_and_her_team_and_the_search_box_filters_them()
+        public void Favourites_are_the_users_own_and_her_team_and_the_search_box_filters_them()
         {
             OpenPhoneBook();
 
@@ -56,7 +56,7 @@ namespace VellaZo.PhoneBook.Tests
         }
 
         [Fact]
-        public void J11_recents_are_the_people_and_teams_opened_and_the_search_box_filters_them()
+        public void Recents_are_the_people_and_teams_opened_and_the_search_box_filters_them()
         {
             OpenPhoneBook();
             Segment(1);
@@ -74,7 +74,7 @@ namespace VellaZo.PhoneBook.Tests
         }
 
         [Fact]
-        public void J12_the_person_page_emails_dials_and_keeps_the_favourite_and_the_recent_on_the_server()
+        public void The_person_page_emails_dials_and_keeps_the_favourite_and_the_recent_on_the_server()
         {
             OpenPhoneBook();
             Search("george");
@@ -98,7 +98,7 @@ namespace VellaZo.PhoneBook.Tests
         }
 
         [Fact]
-        public void J13_the_team_page_opens_members_dials_and_toggles_the_favourite()
+        public void The_team_page_opens_members_dials_and_toggles_the_favourite()
         {
             OpenPhoneBook();
             Segment(1);

@@ -11,7 +11,7 @@ using Xunit;
 namespace VellaZo.PhoneBook.Tests
 {
     /// <summary>
-    /// J14-J17: news, alerts, the phone's launcher and live chat, as Alice uses them.
+    /// News, alerts, the phone's launcher and live chat, as Alice uses them.
     /// </summary>
     public class LauncherTests : AppTest
     {

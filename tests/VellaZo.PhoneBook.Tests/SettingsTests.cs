@@ -16,7 +16,7 @@ using Xunit;
 namespace VellaZo.PhoneBook.Tests
 {
     /// <summary>
-    /// Settings, feedback, the email page and the sync after sign-in (J18-J21).
+    /// Settings, feedback, the email page and the sync after sign-in.
     /// </summary>
     public class SettingsTests : AppTest
     {

@@ -18,17 +18,13 @@ namespace ZENLANIX.Client.Shared.Controls {
 		public static BindableProperty TitleProperty = BindableProperty.Create("Title", typeof(string), typeof(PinPage), "Enter PIN", propertyChanged:
 		(bindable, oldValue, newValue) => {
 			var page = bindable as PinPage;
-			var val = newValue as string;
-			val = val != null ? val : "";
-			page.headerTitle.Text = val;
+			page.headerTitle.Text = newValue as string ?? "";
 		});
 
 		public static BindableProperty OkTextProperty = BindableProperty.Create("OkText", typeof(string), typeof(PinPage), "Accept", propertyChanged:
 		(bindable, oldValue, newValue) => {
 			var page = bindable as PinPage;
-			var val = newValue as string;
-			val = val != null ? val : "";
-			page.ok.Text = val;
+			page.ok.Text = newValue as string ?? "";
 		});
 
 		public static BindableProperty OkCommandProperty = BindableProperty.Create("OkCommand", typeof(ICommand), typeof(PinPage), null, propertyChanged: (bindable, oldValue, newValue) => {
@@ -38,9 +34,7 @@ namespace ZENLANIX.Client.Shared.Controls {
 		public static BindableProperty CancelTextProperty = BindableProperty.Create("CancelText", typeof(string), typeof(PinPage), "Cancel", propertyChanged:
 		(bindable, oldValue, newValue) => {
 			var page = bindable as PinPage;
-			var val = newValue as string;
-			val = val != null ? val : "";
-			page.cancel.Text = val;
+			page.cancel.Text = newValue as string ?? "";
 		});
 
 		public static BindableProperty CancelCommandProperty = BindableProperty.Create("CancelCommand", typeof(ICommand), typeof(PinPage), null, propertyChanged: (bindable, oldValue, newValue) => {
@@ -82,14 +76,14 @@ namespace ZENLANIX.Client.Shared.Controls {
 			Grid.SetRowSpan(busy, 2);
 			var buttonsGrid = new Grid {
 				Padding = new Thickness(10),
-				RowDefinitions = new RowDefinitionCollection { new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) }, new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) } },
+				RowDefinitions = new RowDefinitionCollection { new RowDefinition() { Height = GridLength.Star }, new RowDefinition() { Height = GridLength.Auto } },
 				Children = { pinpad, ok, cancel, busy }
 			};
 
 			Grid.SetRow(buttonsGrid, 1);
 
 			// The header takes its own height and the pad area fills the rest.
-			Content = new Grid { BackgroundColor = ColorResources.White, RowDefinitions = new RowDefinitionCollection { new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) }, new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) } }, Children = { headerGrid, buttonsGrid } };
+			Content = new Grid { BackgroundColor = ColorResources.White, RowDefinitions = new RowDefinitionCollection { new RowDefinition() { Height = GridLength.Auto }, new RowDefinition() { Height = GridLength.Star } }, Children = { headerGrid, buttonsGrid } };
 		}
 
 		public BusyIndicator BusyIndicator {
@@ -123,7 +117,7 @@ namespace ZENLANIX.Client.Shared.Controls {
 
 		public Task<string> WaitForPinEntry (bool cancelable)
 		{
-			var tresult = new TaskCompletionSource<string> ();
+			var tcs = new TaskCompletionSource<string> ();
 			// Each call replaces OkCommand, so the button completes only the task from the latest
 			// call.
 			OkCommand = new SimpleCommand (async () => {
@@ -134,21 +128,21 @@ namespace ZENLANIX.Client.Shared.Controls {
 				// TrySetResult ignores taps after the task has already completed. Entries shorter
 				// than four digits leave the task pending so the user can retry.
 				if (pinpad.Text.Length >= 4)
-					tresult.TrySetResult (pinpad.Text);
+					tcs.TrySetResult (pinpad.Text);
 				else {
 					await MessageBox.ShowDialog ("PIN must be 4 or more numbers in length.", "Problem");
 				}
 			}, true);
 
 			if (cancelable)
-				CancelCommand = new SimpleCommand (() => { tresult.TrySetCanceled (); }, true);
+				CancelCommand = new SimpleCommand (() => { tcs.TrySetCanceled (); }, true);
 
-			return tresult.Task;
+			return tcs.Task;
 		}
 
 		public Task<string> WaitForPin ()
 		{
-			var tresult = new TaskCompletionSource<string> ();
+			var tcs = new TaskCompletionSource<string> ();
 			OkCommand = new SimpleCommand (async () => {
                 // Each OK tap counts as user activity for the inactivity timer.
                 InactivityHandler.LastActive = DateTime.Now;
@@ -165,13 +159,13 @@ namespace ZENLANIX.Client.Shared.Controls {
                     switch (resp.Payload)
                     {
                         case LoginResult.Success:
-                            tresult.TrySetResult(pinpad.Text);
+                            tcs.TrySetResult(pinpad.Text);
                             break;
                         // A locked account does not complete the task. The user is sent to update
                         // the password instead.
                         case LoginResult.Locked:
                             await MessageBox.ShowDialog("Please update password now.", "Account Locked");
-                            Authenticator.Shared.UpdatepasswordWithQuestion();
+                            Authenticator.Shared.UpdatePasswordWithQuestion();
                             break;
                         case LoginResult.Failure:
                         // Failure and any unlisted result show the server's error text and leave
@@ -186,7 +180,7 @@ namespace ZENLANIX.Client.Shared.Controls {
                     await MessageBox.ShowDialog("Error at server. Please try again.", "Problem");
                 }
             }, true);
-			return tresult.Task;
+			return tcs.Task;
 		}
 	}
 }

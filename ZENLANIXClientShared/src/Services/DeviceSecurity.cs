@@ -18,7 +18,7 @@ namespace ZENLANIX.Client.Shared.Services
 {
     public class DeviceSecurity : IDeviceSecurity
     {
-        private MyBroadcastReceiver myReceiver;
+        private ScreenStateReceiver screenStateReceiver;
         IDeviceFolders folders;
         private bool isAuthenticated;
         private TimeSpan loginTimeout = TimeSpan.FromSeconds(30);
@@ -26,8 +26,8 @@ namespace ZENLANIX.Client.Shared.Services
 
         public DeviceSecurity()
         {
-            myReceiver = new MyBroadcastReceiver(this);
-            myReceiver.Listen = true;
+            screenStateReceiver = new ScreenStateReceiver(this);
+            screenStateReceiver.Listen = true;
             folders = DependencyService.Get<IDeviceFolders>();
         }
 
@@ -106,7 +106,7 @@ namespace ZENLANIX.Client.Shared.Services
 
         public Task<bool> ShowPin()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 21)
+            if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.Lollipop)
             {
                 return Task.FromResult(false);
             }
@@ -125,7 +125,7 @@ namespace ZENLANIX.Client.Shared.Services
                 }
                 pinTCS = new TaskCompletionSource<bool>();
                 Android.App.Activity activity = (Android.App.Activity)Forms.Context;
-                activity.StartActivityForResult(intent, 101);
+                activity.StartActivityForResult(intent, RequestCodes.PinRequestId);
                 return pinTCS.Task.ContinueWith(x =>
                     {
                         isAuthenticated = x.Result;
@@ -139,21 +139,21 @@ namespace ZENLANIX.Client.Shared.Services
             }
         }
 
-        public void CompletePinTask(bool b)
+        public void CompletePinTask(bool confirmed)
         {
             if (pinTCS != null)
-                pinTCS.TrySetResult(b);
+                pinTCS.TrySetResult(confirmed);
             pinTCS = null;
         }
 
 
-        class MyBroadcastReceiver : BroadcastReceiver
+        class ScreenStateReceiver : BroadcastReceiver
         {
             DeviceSecurity owner;
             IntentFilter filter;
             bool listening;
 
-            public MyBroadcastReceiver(DeviceSecurity owner)
+            public ScreenStateReceiver(DeviceSecurity owner)
             {
                 this.owner = owner;
                 filter = new IntentFilter();

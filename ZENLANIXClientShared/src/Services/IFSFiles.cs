@@ -7,8 +7,8 @@ namespace ZENLANIX.Client.Shared.Services
 		/// <summary>
 		/// Returns false when the copy does not happen.
 		/// </summary>
-		bool Copy(string @from, string to, bool overwrite);
+		bool Copy(string from, string to, bool overwrite);
 
-        Stream OpenStream(string file, FileFlags @access);
+        Stream OpenStream(string file, FileFlags access);
     }
 }

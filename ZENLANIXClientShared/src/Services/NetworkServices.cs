@@ -40,8 +40,7 @@ namespace ZENLANIX.Client.Shared.Services
         {
             try
             {
-                var result = Task.Run(() => InetAddress.GetByName(hostName) != null).Result;
-                return result;
+                return Task.Run(() => InetAddress.GetByName(hostName) != null).Result;
             }
             catch (Exception ex)
             {

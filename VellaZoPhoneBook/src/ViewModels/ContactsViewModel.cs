@@ -7,6 +7,7 @@ using VellaZo.PhoneBook.Data.Models.Contacts;
 using System.Windows.Input;
 using ZENLANIX.Client.Shared.Services;
 using Xamarin;
+using VellaZo.PhoneBook.Data.Models.Settings;
 
 namespace VellaZo.PhoneBook.ViewModels
 {
@@ -20,10 +21,10 @@ namespace VellaZo.PhoneBook.ViewModels
         private ICommand _refreshEmployeesCommand;
         
         private Dictionary<ContactListHeaderViewModel, List<ContactSummaryViewModel>> _summariesGrouped;
-         private IEnumerable<ContactSummaryViewModel> _unFilteredContacts= new List<ContactSummaryViewModel>();
+         private IEnumerable<ContactSummaryViewModel> _unfilteredContacts= new List<ContactSummaryViewModel>();
         private PhoneBookSummary _previousSearchResults= new PhoneBookSummary();
         private string _searchText;
-        private int _selectedFilter = 0;
+        private int _selectedFilter = (int)ContactFilter.All;
         private string _searchPlaceholder = "Search All";
         private bool _searchVisible;
 
@@ -51,7 +52,7 @@ namespace VellaZo.PhoneBook.ViewModels
 
                 if(App.Instance.Svc.FirstRun())
                 {
-                    App.Instance.Svc.SaveSetting("FirstRun", "False");
+                    App.Instance.Svc.SaveSetting(SettingsKeys.FirstRun, "False");
                 }
 
                 //make sure were up to date
@@ -101,14 +102,13 @@ namespace VellaZo.PhoneBook.ViewModels
                     {
                         if (result != null && result.People != null)
                         {
-                            foreach (var p in result.People)
+                            foreach (var person in result.People)
                             {
                                 var item = new ContactSummaryViewModel();
-                                item.Entity = p;
+                                item.Entity = person;
 
-                                if (p != null)
+                                if (person != null)
                                 {
-                                    var person = p as Person;
                                     // This must equal a key from GetContactGroupsOrdered, or
                                     // ShowSummaryGroups never shows the item.
                                     item.GroupName = "Employees";
@@ -126,8 +126,7 @@ namespace VellaZo.PhoneBook.ViewModels
                                             // With no search words, a new GUID string is used as
                                             // the fragment, so no name is expected to match and
                                             // the count comes out 0.
-                                            var guid = Guid.NewGuid();
-                                            fragB = fragA = guid.ToString();
+                                            fragB = fragA = Guid.NewGuid().ToString();
                                         }
                                         else if (fragments.Length == 1)
                                             fragB = fragA = fragments[0].ToLower();
@@ -174,8 +173,7 @@ namespace VellaZo.PhoneBook.ViewModels
                                             var fragments = SearchText.Split(new char[] {' '}, StringSplitOptions.RemoveEmptyEntries);
                                             if (fragments.Length == 0)
                                             {
-                                                var guid = Guid.NewGuid();
-                                                fragB = fragA = guid.ToString();
+                                                fragB = fragA = Guid.NewGuid().ToString();
                                             }
                                             else if (fragments.Length == 1)
                                                 fragB = fragA = fragments[0].ToLower();
@@ -230,7 +228,7 @@ namespace VellaZo.PhoneBook.ViewModels
              _previousSearchResults = new PhoneBookSummary();
             }
 
-            _unFilteredContacts = BuildSummaries(_previousSearchResults);
+            _unfilteredContacts = BuildSummaries(_previousSearchResults);
 
             // SummariesGrouped raises a change notification for the bound view, so it is set on
             // the main thread.
@@ -245,7 +243,7 @@ namespace VellaZo.PhoneBook.ViewModels
         private  void LoadFavourites()
         {
             var results = App.Instance.Svc.GetLocalFavouriteContacts();
-            _unFilteredContacts = BuildSummaries(results);
+            _unfilteredContacts = BuildSummaries(results);
             Device.BeginInvokeOnMainThread(() =>
                 {
                     ShowSummaryGroups();                    
@@ -257,7 +255,7 @@ namespace VellaZo.PhoneBook.ViewModels
         private void LoadRecentContacts()
         {
             var results = App.Instance.Svc.GetLocalRecentContacts();
-            _unFilteredContacts = BuildSummaries(results);
+            _unfilteredContacts = BuildSummaries(results);
             Device.BeginInvokeOnMainThread(() =>
                 {
                     ShowSummaryGroups();
@@ -272,35 +270,34 @@ namespace VellaZo.PhoneBook.ViewModels
             // Headers follow the order from GetContactGroupsOrdered, and every group is added even
             // when it has no items.
             Dictionary<ContactListHeaderViewModel, List<ContactSummaryViewModel>> groupedResult = new Dictionary<ContactListHeaderViewModel, List<ContactSummaryViewModel>>();
-            var srtDict = App.Instance.Svc.GetContactGroupsOrdered();
+            var groupOrder = App.Instance.Svc.GetContactGroupsOrdered();
 
             // Null search text counts as empty. With no words, All() is true and every item in the
             // group passes.
             string[] fragments = (SearchText??"").ToLower().Split(new char[] {' '}, StringSplitOptions.RemoveEmptyEntries);
 
-            foreach (var item in srtDict)
+            foreach (var item in groupOrder)
             {
                 // Each item must hold every search word, ignoring case. Matching runs against
                 // SearchText, not the displayed text.
-                var groupItems = (from emp in _unFilteredContacts
+                var groupItems = (from emp in _unfilteredContacts
                                   where emp.GroupName == item.Key
                                   let matching = emp.SearchText.ToLower()
                                   where fragments.All(x => matching.Contains(x))
                                   orderby emp.SortOrder, emp.PrimaryDetail
                                   select emp).ToList();
 
-                            var key = item.Key;
-                            var value = new ContactListHeaderViewModel();
-                            value.Heading = key;
+                            var header = new ContactListHeaderViewModel();
+                            header.Heading = item.Key;
 
                             // Only the first item is checked, because BuildSummaries gives all
                             // items in a group the same summary.
                             if (groupItems.Count > 0 && string.IsNullOrEmpty(groupItems.First().GroupSummary) == false)
                             {
-                                value.GroupSummary = groupItems.First().GroupSummary;
+                                header.GroupSummary = groupItems.First().GroupSummary;
                             }
 
-                    groupedResult.Add(value, groupItems);
+                    groupedResult.Add(header, groupItems);
 
             }
 

@@ -36,13 +36,12 @@ namespace VellaZo.PhoneBook.ViewModels
         {
             // Disabled while sending so a second tap cannot send the feedback twice.
             SendCommand.IsEnabled = false;
-            var To = "dl.staffappfeedback@company.example";
+            var to = "dl.staffappfeedback@company.example";
             // For example, "Contacts - <version> - Thumbs DOWN".
-            var Subject = string.Format("{0} - {1} - Thumbs {2}", SelectedSection, DependencyService.Get<IVersionProvider1>().GetVersion(), ThumbsUp ? "UP" : "DOWN");
-            var Body = Comments;
+            var subject = string.Format("{0} - {1} - Thumbs {2}", SelectedSection, DependencyService.Get<IVersionProvider1>().GetVersion(), ThumbsUp ? "UP" : "DOWN");
             using (BeginBusy("Contacting Email Service..."))
             {
-                var resp = await App.Instance.Svc.SendEmail(To, Subject, Body);
+                var resp = await App.Instance.Svc.SendEmail(to, subject, Comments);
 
                 if (resp.Success)
                 {

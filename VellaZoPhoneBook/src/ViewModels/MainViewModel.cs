@@ -9,6 +9,7 @@ using Xamarin.Forms;
 using VellaZo.PhoneBook.Services;
 using System.Threading.Tasks;
 using ZENLANIX.Client.Shared.Auth;
+using VellaZo.PhoneBook.Data.Models.Settings;
 
 namespace VellaZo.PhoneBook.ViewModels
 {
@@ -44,7 +45,7 @@ namespace VellaZo.PhoneBook.ViewModels
                 if (App.Instance.Svc.FirstRun())
                 {
                     //Save First Run
-                    App.Instance.Svc.SaveSetting("FirstRun", "False");
+                    App.Instance.Svc.SaveSetting(SettingsKeys.FirstRun, "False");
                 }
 
                 await App.Instance.Svc.UpdateUserContactInfo();
@@ -88,12 +89,12 @@ namespace VellaZo.PhoneBook.ViewModels
             IsBusy = true;
             BusyMessage = "Please wait...";
 
-			List<AppDetails> _apps = await App.Instance.Svc.GetApps();
+			List<AppDetails> apps = await App.Instance.Svc.GetApps();
 
 			// A null result from the service still gives a list holding the two built-in tiles.
-			if (_apps != null)
+			if (apps != null)
 			{
-				Apps = new ObservableCollection<AppDetailViewModel>(_apps.Select((e) => new AppDetailViewModel(e)));
+				Apps = new ObservableCollection<AppDetailViewModel>(apps.Select((e) => new AppDetailViewModel(e)));
 			}
 			else
 			{
@@ -160,11 +161,11 @@ namespace VellaZo.PhoneBook.ViewModels
             {
                 // Analytics is optional; when no implementation is registered the event is simply
                 // not tracked.
-                var aService = Xamarin.Forms.DependencyService.Get<ZENLANIX.Client.Shared.Services.IAnalyticsService>();
+                var analytics = Xamarin.Forms.DependencyService.Get<ZENLANIX.Client.Shared.Services.IAnalyticsService>();
 
-                if (aService != null)
+                if (analytics != null)
                 {
-                    aService.TrackEvent("PhoneBook", "OpenApp", app.AppName);
+                    analytics.TrackEvent("PhoneBook", "OpenApp", app.AppName);
                 }
 
                 switch (app.AppType)
@@ -214,14 +215,14 @@ namespace VellaZo.PhoneBook.ViewModels
                                 case "fcgraham://news":
                                     // News and alerts pages bind to the shared App.Instance view
                                     // models, not fresh copies.
-                                    var newsview = new Views.NewsView { BindingContext = App.Instance.News };
-                                    NavigationPage.SetBackButtonTitle(newsview, "Back");
-                                    Navigation.PushAsync(newsview);
+                                    var newsView = new Views.NewsView { BindingContext = App.Instance.News };
+                                    NavigationPage.SetBackButtonTitle(newsView, "Back");
+                                    Navigation.PushAsync(newsView);
                                     break;
                                 case "fcgraham://alerts":
-                                    var alertsview = new Views.AlertsView { BindingContext = App.Instance.Alerts };
-                                    NavigationPage.SetBackButtonTitle(alertsview, "Back");
-                                    Navigation.PushAsync(alertsview);
+                                    var alertsView = new Views.AlertsView { BindingContext = App.Instance.Alerts };
+                                    NavigationPage.SetBackButtonTitle(alertsView, "Back");
+                                    Navigation.PushAsync(alertsView);
                                     break;
                                 case "fcgraham://phonebook":
                                     Navigation.PushAsync<ContactsViewModel>((vm, v) => { v.Title = app.AppName; });

@@ -66,18 +66,17 @@ namespace VellaZo.PhoneBook.ViewModels
         {
             IsBusy = true;
 
-            var l = await App.Instance.Svc.GetNewsStories();
+            var stories = await App.Instance.Svc.GetNewsStories();
 
             // Sorted descending by CreateDate so the newest story is first; a null list from the
             // service throws here.
-            l.Sort( (Story s1, Story s2) => { return s2.CreateDate.CompareTo(s1.CreateDate); } );
+            stories.Sort( (Story s1, Story s2) => { return s2.CreateDate.CompareTo(s1.CreateDate); } );
 
             var  newStories = new List<NewsStoryViewModel>();
 
-            foreach (var story in l)
+            foreach (var story in stories)
             {                
-                var viewModel = new NewsStoryViewModel(story);
-                newStories.Add(viewModel);
+                newStories.Add(new NewsStoryViewModel(story));
             }
 
             // Stories is set on the UI thread because its setter raises binding notifications;

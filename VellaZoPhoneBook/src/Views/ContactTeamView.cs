@@ -25,12 +25,12 @@ namespace VellaZo.PhoneBook.Views
         void OnMemberSelected(object sender, EventArgs args)
         {
             var listView = sender as ListView;
-            var details = listView.SelectedItem as Person;
+            var member = listView.SelectedItem as Person;
             listView.SelectedItem = null;
             Navigation.PushAsync(ViewFactory.CreatePage<ContactPersonViewModel, ContactPersonView>(
             (vm, v) =>
             {
-                vm.Initialise(details);
+                vm.Initialise(member);
             }) as ContactPersonView);
         }
 

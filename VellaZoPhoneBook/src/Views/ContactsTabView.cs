@@ -4,6 +4,7 @@ using XLabs.Forms.Mvvm;
 using XLabs.Forms.Controls;
 using Xamarin.Forms;
 using VellaZo.PhoneBook.Controls;
+using VellaZo.PhoneBook.Data.Models.Core;
 using ZENLANIX.Client.Shared.Services;
 
 namespace VellaZo.PhoneBook.Views
@@ -14,7 +15,7 @@ namespace VellaZo.PhoneBook.Views
         private FCNavigationPage _recentView;
         private FCNavigationPage _allView;
 
-        private ContactsView _collapsoTableView;
+        private ContactsView _contactsView;
 
         public ContactsTabView()
         {
@@ -26,11 +27,11 @@ namespace VellaZo.PhoneBook.Views
 
             this.BarTintColor = ColorResources.FCBlue;
 
-            _collapsoTableView = ViewFactory.CreatePage<ContactsViewModel, ContactsView>() as ContactsView;
+            _contactsView = ViewFactory.CreatePage<ContactsViewModel, ContactsView>() as ContactsView;
 
             _favouritesView = new FCNavigationPage(ViewFactory.CreatePage<ContactsViewModel, ContactsView>() as ContactsView) {Title = "FAVOURITES" };
             _recentView = new FCNavigationPage(ViewFactory.CreatePage<ContactsViewModel, ContactsView>() as ContactsView) {Title = "RECENT" };
-            _allView = new FCNavigationPage(_collapsoTableView) {Title = "SEARCH ALL"};
+            _allView = new FCNavigationPage(_contactsView) {Title = "SEARCH ALL"};
 
             Children.Add(_allView);
             Children.Add(_favouritesView);
@@ -42,18 +43,18 @@ namespace VellaZo.PhoneBook.Views
         void ContactsTabView_CurrentPageChanged()
         {
             // Each tab has its own list; the filter is set on the one shown.
-            _collapsoTableView = (ContactsView)((NavigationPage)CurrentPage).RootPage;
+            _contactsView = (ContactsView)((NavigationPage)CurrentPage).RootPage;
             if (CurrentPage == _allView)
             {
-                ((_collapsoTableView.BindingContext as ContactsViewModel)).SelectedFilter = 0;
+                ((_contactsView.BindingContext as ContactsViewModel)).SelectedFilter = (int)ContactFilter.All;
             }
             else if (CurrentPage == _favouritesView)
             {
-                ((_collapsoTableView.BindingContext as ContactsViewModel)).SelectedFilter = 1;
+                ((_contactsView.BindingContext as ContactsViewModel)).SelectedFilter = (int)ContactFilter.Favs;
             }
             else if (CurrentPage == _recentView)
             {
-                ((_collapsoTableView.BindingContext as ContactsViewModel)).SelectedFilter = 2;
+                ((_contactsView.BindingContext as ContactsViewModel)).SelectedFilter = (int)ContactFilter.Recents;
             }
         }
 

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using Xamarin.Forms;
 
 using VellaZo.PhoneBook.Data.Models.Contacts;
+using VellaZo.PhoneBook.Data.Models.Core;
 using VellaZo.PhoneBook.ViewModels;
 using VellaZo.PhoneBook.Controls;
 using XLabs.Forms.Mvvm;
@@ -18,7 +19,7 @@ namespace VellaZo.PhoneBook.Views
         {
             InitializeComponent();
             NavigationPage.SetBackButtonTitle(this, "Back");
-            BindingContextChanged += ContactsViewIOS_BindingContextChanged;
+            BindingContextChanged += ContactsView_BindingContextChanged;
         }
 
         void OnSelectedSegmentChanged(object sender, int e)
@@ -48,16 +49,16 @@ namespace VellaZo.PhoneBook.Views
             list.HeightRequest = listHeight - searchHeight - segmentHeight;
         }
 
-        void ContactsViewIOS_BindingContextChanged(object sender, EventArgs e)
+        void ContactsView_BindingContextChanged(object sender, EventArgs e)
         {
             if (BindingContext != null)
             {
-                ((BindingContext as ContactsViewModel)).PropertyChanged += ContactsViewIOS_PropertyChanged;
+                ((BindingContext as ContactsViewModel)).PropertyChanged += ViewModel_PropertyChanged;
                 list.ItemsSource = (BindingContext as ContactsViewModel).SummariesGrouped;
             }
         }
 
-        void ContactsViewIOS_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "SummariesGrouped")
             {
@@ -69,7 +70,7 @@ namespace VellaZo.PhoneBook.Views
         void OnSearchTextChanged(object sender, EventArgs args)
         {
             var vm = BindingContext as ContactsViewModel;
-            if (vm.SelectedFilter == 0 && !string.IsNullOrEmpty(vm.SearchText))
+            if (vm.SelectedFilter == (int)ContactFilter.All && !string.IsNullOrEmpty(vm.SearchText))
                 return;
 
             vm.RefreshContactList();

@@ -19,18 +19,17 @@ namespace VellaZo.PhoneBook.Views
 
 		void OnItemSelected(object sender, EventArgs args)
 		{
-			var lstView = (sender as ListView);
-			var appDetail = lstView.SelectedItem as AppDetailViewModel;
+			var listView = (sender as ListView);
+			var appDetail = listView.SelectedItem as AppDetailViewModel;
 			// Clearing the selection lets the same tile be tapped again; selecting an
 			// already-selected item would not raise the event a second time.
-			lstView.SelectedItem = null; 
+			listView.SelectedItem = null; 
 			// Any exception from launching, including a missing view model or an unmatched feature
 			// URI, falls through to the generic error alert.
 			try
 			{
 				// Track Analytics
-				var analytic = DependencyService.Get<IAnalyticsService>();
-				analytic?.TrackEvent("PhoneBook", "OpenApp", appDetail.AppName);
+				DependencyService.Get<IAnalyticsService>()?.TrackEvent("PhoneBook", "OpenApp", appDetail.AppName);
 
 				// Process Action
 				switch (appDetail.AppType)

@@ -37,8 +37,6 @@ namespace VellaZo.PhoneBook.Views
         {
             var hoursInfo = await App.Instance.Svc.GetITOperatingHours();
 
-            string scripthtml = hoursInfo;
-
             var html = new HtmlWebViewSource();
             html.Html = @"
 <!DOCTYPE html>
@@ -100,7 +98,7 @@ $.noConflict();
 
 <body>
     <Center>
-" + scripthtml + @"
+" + hoursInfo + @"
     </Center>
 </body>
 </html>";

@@ -33,17 +33,17 @@ namespace VellaZo.PhoneBook.Views
 
             masterPage.Icon = Xamarin.Forms.ImageSource.FromFile("white_hamburger.png") as FileImageSource;
 
-            var _contactsVC = ViewFactory.CreatePage<ContactsViewModel, ContactsView>() as ContactsView;
-            _contactsNav = new FCNavigationPage(_contactsVC)
+            var contactsView = ViewFactory.CreatePage<ContactsViewModel, ContactsView>() as ContactsView;
+            _contactsNav = new FCNavigationPage(contactsView)
             {
                 Title = "Contacts"
             };
             // The search bar belongs to this master-detail page, while its placeholder and
             // visibility are driven by the contacts view model through this PropertyChanged
             // handler.
-            var _contactsVM = _contactsVC.BindingContext as ContactsViewModel;
+            var contactsViewModel = contactsView.BindingContext as ContactsViewModel;
 
-            _contactsVM.PropertyChanged += _contactsVM_PropertyChanged;
+            contactsViewModel.PropertyChanged += ContactsViewModel_PropertyChanged;
 
             _newsNav = new FCNavigationPage(ViewFactory.CreatePage<NewsViewModel, NewsView>(async (vm, v) => await vm.Initialise())as NewsView)
             { 
@@ -65,7 +65,7 @@ namespace VellaZo.PhoneBook.Views
                 Title = "Feedback"
             };
 
-            _settings = new FCNavigationPage(ViewFactory.CreatePage<SettingsViewModel, SettingsView>() as SettingsView)
+            _settingsNav = new FCNavigationPage(ViewFactory.CreatePage<SettingsViewModel, SettingsView>() as SettingsView)
             {
                 Title = "Settings"
             };
@@ -77,7 +77,7 @@ namespace VellaZo.PhoneBook.Views
 
         }
 
-        void _contactsVM_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        void ContactsViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // Property names are matched as literal strings, so renaming either view-model
             // property stops this sync without any compile error.
@@ -193,8 +193,7 @@ namespace VellaZo.PhoneBook.Views
             {
                 // This content URI addresses the Android calendar provider. Failures from OpenUri
                 // are caught and shown to the user in the catch block.
-                Uri _uri = new Uri("content://com.android.calendar/time/");
-                Device.OpenUri(_uri);
+                Device.OpenUri(new Uri("content://com.android.calendar/time/"));
             }
             catch (Exception e)
             {
@@ -235,13 +234,13 @@ namespace VellaZo.PhoneBook.Views
             }
 
             SearchVisible = false;
-            Detail = _settings;
+            Detail = _settingsNav;
         }
 
         FCNavigationPage _contactsNav;
         FCNavigationPage _newsNav;
         FCNavigationPage _alertsNav;
-        FCNavigationPage _settings;
+        FCNavigationPage _settingsNav;
         FCNavigationPage _passwordNav;
         FCNavigationPage _feedbackNav;
     }

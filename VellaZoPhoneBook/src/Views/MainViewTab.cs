@@ -41,8 +41,8 @@ namespace VellaZo.PhoneBook.Views
 			// Only News and Alerts pass an initialiser callback; Contacts and More views start
 			// without one.
 			ContactsView contactsView = ViewFactory.CreatePage<ContactsViewModel, ContactsView>() as ContactsView;
-			NewsView newsView = ViewFactory.CreatePage<NewsViewModel, NewsView>(async (vm, v) => await ((NewsViewModel)vm).Initialise()) as NewsView;
-			AlertsView alertsView = ViewFactory.CreatePage<AlertsViewModel, AlertsView>(async (vm, v) => await ((AlertsViewModel)vm).Initialise()) as AlertsView;
+			NewsView newsView = ViewFactory.CreatePage<NewsViewModel, NewsView>(async (vm, v) => await vm.Initialise()) as NewsView;
+			AlertsView alertsView = ViewFactory.CreatePage<AlertsViewModel, AlertsView>(async (vm, v) => await vm.Initialise()) as AlertsView;
 			MoreView moreView = ViewFactory.CreatePage<MoreViewModel, MoreView>() as MoreView;
 
 			if (Device.Idiom == TargetIdiom.Phone)
@@ -69,15 +69,13 @@ namespace VellaZo.PhoneBook.Views
 				#region Container Definations
 
 				//empty view needs to go inside a navigation page for managing page push/popup
-				EmptyDetailView emptyDetailView = new EmptyDetailView();
-
 				//create master detail pages for each tab
 				//master detail pages
 				_contactsMD = new MasterDetailPage
 				{
 					BackgroundColor = Color.Black,
 					Master = contactsView,
-					Detail = new FCNavigationPage(emptyDetailView),
+					Detail = new FCNavigationPage(new EmptyDetailView()),
 					Title = "Contacts",
 					Icon = "TabContacts.png"
 				};
@@ -171,12 +169,12 @@ namespace VellaZo.PhoneBook.Views
 					if (entity is VellaZo.PhoneBook.Data.Models.Contacts.Person)
 					{
 						detailView = ViewFactory.CreatePage<ContactPersonViewModel, ContactPersonView>(
-							(vm, v) => ((ContactPersonViewModel)vm).Initialise(entity)) as ContactPersonView;
+							(vm, v) => vm.Initialise(entity)) as ContactPersonView;
 					}
 					else if (entity is VellaZo.PhoneBook.Data.Models.Contacts.Team)
 					{
 						detailView = ViewFactory.CreatePage<ContactTeamViewModel, ContactTeamView>(
-							(vm, v) => ((ContactTeamViewModel)vm).Initialise(entity)) as ContactTeamView;
+							(vm, v) => vm.Initialise(entity)) as ContactTeamView;
 					}
 
 					//switch contacts tab to detail view

@@ -60,9 +60,9 @@ namespace VellaZo.PhoneBook.Views
 		{
 			// The reference instant is 2001-01-01 00:00 UTC;
 			// CALSHOW takes whole seconds since then.
-			DateTimeOffset egoStart = new DateTimeOffset(new DateTime(2001, 1, 1), TimeSpan.Zero);
+			DateTimeOffset referenceDate = new DateTimeOffset(new DateTime(2001, 1, 1), TimeSpan.Zero);
 			DateTimeOffset now = new DateTimeOffset(DateTime.Now);
-			TimeSpan delta = now.Subtract(egoStart);
+			TimeSpan delta = now.Subtract(referenceDate);
 
 			// On other platforms the delta is computed but nothing opens.
 			if (Device.OS == TargetPlatform.iOS)

@@ -199,8 +199,7 @@ namespace VellaZo.PhoneBook.Data
         {
             try
             {
-                var iSaveLoad = _file;
-                var json = iSaveLoad.LoadText(fromFile);
+                var json = _file.LoadText(fromFile);
                 if (!string.IsNullOrEmpty(json))
                     return JArray.Parse(json);
                 else
@@ -219,8 +218,7 @@ namespace VellaZo.PhoneBook.Data
         /// </summary>
         private JArray LoadTeamsJ(string fromFile)
         {
-            var iSaveLoad = _file;
-            var json = iSaveLoad.LoadText(fromFile);
+            var json = _file.LoadText(fromFile);
             try
             {
                 if (!string.IsNullOrEmpty(json))
@@ -260,22 +258,20 @@ namespace VellaZo.PhoneBook.Data
             // "Lee" is matched by "nle" but not by "n l". An empty searchText matches everyone and
             // a null one throws. One entry that GetPersonFromJToken cannot convert throws and ends
             // the whole search.
-            List<Person> retPeople = _peopleJ.Select(p => new { p, name = string.Format("{0}{1}", ParseString(p["FirstName"]), ParseString(p["LastName"])) })
+            return _peopleJ.Select(p => new { p, name = string.Format("{0}{1}", ParseString(p["FirstName"]), ParseString(p["LastName"])) })
                 .Where(a => a.name.ToUpper().Contains(searchText.ToUpper()))
                 .Select(a => GetPersonFromJToken(a.p))
                 .ToList();
-            return retPeople;
         }
 
         public List<Team> SearchTeams(string searchText)
         {
             if (_teamsJ == null)
                 return new List<Team>();
-            List<Team> retTeams = _teamsJ.Select(p => new { p, name = ParseString(p["Name"]) })
+            return _teamsJ.Select(p => new { p, name = ParseString(p["Name"]) })
                 .Where(a => a.name.ToUpper().Contains(searchText.ToUpper()))
                 .Select(a => GetTeamFromJToken(a.p))
                 .ToList();
-            return retTeams;
         }
 
         /// <summary>
@@ -284,10 +280,9 @@ namespace VellaZo.PhoneBook.Data
         /// </summary>
         private async Task<List<Team>> LoadTeamsAsync(string fromFile)
         {
-            var results = await Task.Run<List<Team>>(() =>
+            return await Task.Run<List<Team>>(() =>
             {
-                var iSaveLoad = _file;
-                var json = iSaveLoad.LoadText(fromFile);
+                var json = _file.LoadText(fromFile);
                 var rootObj = JSON.JsonDecode(json) as List<object>;
                 var ret = new List<Team>();
 
@@ -324,7 +319,6 @@ namespace VellaZo.PhoneBook.Data
                 }
                 return ret;
             });
-            return results;
         }
 
         /// <summary>
@@ -509,8 +503,7 @@ namespace VellaZo.PhoneBook.Data
                 // TeamId and the id are compared as strings, so a blanked TeamId never matches.
                 foreach (var personJ in _peopleJ.Where(p => p["TeamId"].ToString() == teamId.Value.ToString()))
                 {
-                    var item = GetPersonFromJToken(personJ);
-                    ret.Add(item);
+                    ret.Add(GetPersonFromJToken(personJ));
                 }
 
                 return ret;
@@ -541,7 +534,7 @@ namespace VellaZo.PhoneBook.Data
         /// </summary>
         public void AddPersonToRecentContacts(Person recent)
         {
-            if (RecentPeople.OfType<Person>().FirstOrDefault(t => t.ID == recent.ID) == null)
+            if (RecentPeople.FirstOrDefault(t => t.ID == recent.ID) == null)
             {
                 RecentPeople.Add(recent);
                 SaveRecentPeople();
@@ -806,7 +799,7 @@ namespace VellaZo.PhoneBook.Data
         internal void AddSummaryToLocalDb(PhoneBookSummary result)
         {
             var somethingNew = false;
-            var somteingNewInTeams = false;
+            var somethingNewInTeams = false;
             var newPeople = new List<Person>();
             var newTeams = new List<Team>();
 
@@ -824,7 +817,7 @@ namespace VellaZo.PhoneBook.Data
                     // The server person replaces the local token wholesale, so fields the server
                     // leaves out are not kept. The people file is rewritten once for each replaced
                     // person.
-                    var serverPersonJ = JValue.Parse(JsonConvert.SerializeObject(item));
+                    var serverPersonJ = JToken.Parse(JsonConvert.SerializeObject(item));
                     localPersonJ.Replace(serverPersonJ);
                     _file.SaveText(_peopleFile, _peopleJ.ToString());
                 }
@@ -846,20 +839,20 @@ namespace VellaZo.PhoneBook.Data
                             }
                         }
                     }
-                    somteingNewInTeams = true;
+                    somethingNewInTeams = true;
                     continue;
                 }
                 else
                 {
-                    var localTeammembersJ = _peopleJ.Where(p => 
+                    var localTeamMembersJ = _peopleJ.Where(p => 
                     {
-                        long r = 0;
-                        long.TryParse(p["TeamId"].ToString(), out r);
-                        return r == item.ID;
+                        long teamId = 0;
+                        long.TryParse(p["TeamId"].ToString(), out teamId);
+                        return teamId == item.ID;
                     }).ToList();
-                    for (int i = 0; i < localTeammembersJ.Count(); i++)
+                    for (int i = 0; i < localTeamMembersJ.Count(); i++)
                     {
-                        var localTeamPersonJ = localTeammembersJ.Skip(i).FirstOrDefault();
+                        var localTeamPersonJ = localTeamMembersJ.Skip(i).FirstOrDefault();
                         if (localTeamPersonJ != null && !result.People.Any(x => x.ID == (long)localTeamPersonJ["ID"]))
                         {
                             // An empty TeamId reads back through ParseNullableLong as null, and
@@ -883,12 +876,12 @@ namespace VellaZo.PhoneBook.Data
                 somethingNew = false;
             }
 
-            if (somteingNewInTeams)
+            if (somethingNewInTeams)
             {
                 var array = JArray.Parse(JsonConvert.SerializeObject(newTeams));
                 _teamsJ.Merge(array);
                 _file.SaveText(_teamsFile, _teamsJ.ToString());
-                somteingNewInTeams = false;
+                somethingNewInTeams = false;
             }
         }
         /// <summary>
@@ -928,8 +921,7 @@ namespace VellaZo.PhoneBook.Data
                     {
                         if (isFav)
                         {
-                            var abc = GetTeamFromJToken(teamObj);
-                            ret.Add(abc);
+                            ret.Add(GetTeamFromJToken(teamObj));
                         }
                     }
                 }
@@ -1100,7 +1092,7 @@ namespace VellaZo.PhoneBook.Data
             }
         }
 
-        #region Htmls cache - for HTML contents provided by external interces
+        #region Htmls cache - for HTML contents provided by external interfaces
 
         /// <summary>
         /// Unlike the other lazy caches, a corrupt file falls back to an empty dictionary; the next

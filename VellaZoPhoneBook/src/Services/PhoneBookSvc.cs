@@ -12,6 +12,7 @@ namespace VellaZo.PhoneBook.Services
     using VellaZo.PhoneBook.Data.Models.Alerts;
     using VellaZo.PhoneBook.Data.Models.Contacts;
     using VellaZo.PhoneBook.Data.Models.News;
+    using VellaZo.PhoneBook.Data.Models.Settings;
     using VellaZo.PhoneBook.Models.AppManagement;
     using VellaZo.PhoneBook.Utils;
     using VellaZo.PhoneBook.ViewModels;
@@ -79,11 +80,11 @@ namespace VellaZo.PhoneBook.Services
             bool downloadContactsOnMobile;
             // A setting that is missing defaults to "True". A stored value that does not parse
             // leaves the flag false, which restricts that category to WiFi.
-            bool.TryParse(App.Instance.Svc.GetSetting("DownloadContactsUsingMobileData", "True"), out downloadContactsOnMobile);
+            bool.TryParse(App.Instance.Svc.GetSetting(SettingsKeys.DownloadContactsUsingMobileData, "True"), out downloadContactsOnMobile);
             bool downloadNewsOnMobile;
-            bool.TryParse(App.Instance.Svc.GetSetting("DownloadNewsUsingMobileData", "True"), out downloadNewsOnMobile);
+            bool.TryParse(App.Instance.Svc.GetSetting(SettingsKeys.DownloadNewsUsingMobileData, "True"), out downloadNewsOnMobile);
             bool downloadAlertsOnMobile;
-            bool.TryParse(App.Instance.Svc.GetSetting("DownloadAlertsUsingMobileData", "True"), out downloadAlertsOnMobile);
+            bool.TryParse(App.Instance.Svc.GetSetting(SettingsKeys.DownloadAlertsUsingMobileData, "True"), out downloadAlertsOnMobile);
 
             switch (category)
             {
@@ -307,7 +308,7 @@ namespace VellaZo.PhoneBook.Services
             Database.SaveSetting(settingName, value);
 
             // FirstRun is stored only on the device and is never sent to the server or queued.
-            if (settingName != "FirstRun")
+            if (settingName != SettingsKeys.FirstRun)
             {
                 if (CheckNetworkStatus(DataUsageCategory.Settings))
                 {
@@ -340,7 +341,7 @@ namespace VellaZo.PhoneBook.Services
 
         #endregion
 
-        #region App Manangement
+        #region App Management
 
         public async Task<List<AppDetails>> GetApps()
         {
@@ -396,16 +397,16 @@ namespace VellaZo.PhoneBook.Services
 
             if (c.Method == "Phone")
             {
-                string dialstr = CleanPhoneNumber(c.Value);
+                string dialString = CleanPhoneNumber(c.Value);
 
                 var phoneService = Resolver.Resolve<IPhoneService>();
                 // Resolve may return null if no phone service is registered, and this call does
                 // not guard against that.
-                phoneService.DialNumber(dialstr);
+                phoneService.DialNumber(dialString);
             }
         }
 
-        private string CleanPhoneNumber(string p)
+        private string CleanPhoneNumber(string phoneNumber)
         {
             // Only backslash, brackets, space and slash are removed, so "+61 (2) 1234/5678"
             // becomes "+612123456 78" with the space gone, that is "+61212345678".
@@ -413,21 +414,17 @@ namespace VellaZo.PhoneBook.Services
 
             var regex = string.Format("[{0}]", System.Text.RegularExpressions.Regex.Escape(unwantedChars));
 
-            return System.Text.RegularExpressions.Regex.Replace(p, regex, string.Empty);
+            return System.Text.RegularExpressions.Regex.Replace(phoneNumber, regex, string.Empty);
         }
 
         public PhoneBookSummary GetLocalFavouriteContacts()
         {
-            var l = new List<ContactBase>();
-
             var teams = Database.GetFavouriteTeams();
-            var p = Database.GetFavouritePeople();
+            var people = Database.GetFavouritePeople();
 
             // Include team members
             var user = UserModel.Current.AsPerson;
             var userInfo = new Dictionary<string, string>();
-
-            InlineComparer<ContactBase> contactComparer;
 
             if (user != null)
             {
@@ -459,7 +456,7 @@ namespace VellaZo.PhoneBook.Services
 
                 // Union compares people by ID, so a team member who is also a favourite appears
                 // once.
-                p = p.Union(myTeamMembers, personComparer).ToList();
+                people = people.Union(myTeamMembers, personComparer).ToList();
             }
 
             // Insights identifies the user on every call. userInfo is empty when no current person
@@ -468,18 +465,18 @@ namespace VellaZo.PhoneBook.Services
 
             // A person and a team can share a numeric ID, so equality also compares the runtime
             // type.
-            contactComparer = new InlineComparer<ContactBase>(
+            var contactComparer = new InlineComparer<ContactBase>(
                    (x, y) => x.ID == y.ID && x.GetType() == y.GetType(),
                    (ContactBase x) => x.ID.GetHashCode());
 
-            l = teams.Cast<ContactBase>().Union(p.Cast<ContactBase>(), contactComparer).ToList();
-            // The list l is built only so people and teams link to each other. The summary returns
-            // the separate lists, whose objects now carry those links.
-            ReconnectPeopleWithTeams(l);
+            var contacts = teams.Union<ContactBase>(people, contactComparer).ToList();
+            // The contacts list is built only so people and teams link to each other. The summary
+            // returns the separate lists, whose objects now carry those links.
+            ReconnectPeopleWithTeams(contacts);
 
             return new PhoneBookSummary()
             {
-                People = p,
+                People = people,
                 Teams = teams
             };
         }
@@ -584,17 +581,16 @@ namespace VellaZo.PhoneBook.Services
 
         public PhoneBookSummary GetLocalRecentContacts()
         {
-            var l = new List<ContactBase>();
-            var p = Database.GetRecentPeople();
-            var t = Database.GetRecentTeams();
+            var people = Database.GetRecentPeople();
+            var teams = Database.GetRecentTeams();
 
-            l = p.OfType<ContactBase>().Union(t.OfType<ContactBase>()).ToList();
-            ReconnectPeopleWithTeams(l);
+            var contacts = people.OfType<ContactBase>().Union(teams.OfType<ContactBase>()).ToList();
+            ReconnectPeopleWithTeams(contacts);
 
             return new PhoneBookSummary()
             {
-                People = p,
-                Teams = t
+                People = people,
+                Teams = teams
             };
         }
 
@@ -709,13 +705,13 @@ namespace VellaZo.PhoneBook.Services
         {
             var groupOrder = new Dictionary<string, int>();
 
-            var record = Database.GetContactGroups();
+            var contactGroups = Database.GetContactGroups();
 
-            for (int i = 0; i < record.Count; i++)
+            for (int i = 0; i < contactGroups.Count; i++)
             {
                 // Group names must be unique, or Add throws. The index gives the order; the
                 // defaults below use 1 and 2 even when those numbers are already taken.
-                groupOrder.Add(record[i].Value, i);
+                groupOrder.Add(contactGroups[i].Value, i);
             }
 
             if (!groupOrder.ContainsKey("Employees"))
@@ -731,10 +727,10 @@ namespace VellaZo.PhoneBook.Services
             return groupOrder;
         }
 
-        public async Task<PhoneBookSummary> SearchContacts(string SearchText)
+        public async Task<PhoneBookSummary> SearchContacts(string searchText)
         {
             //Log search text 
-            DependencyService.Get<IAnalyticsService>()?.TrackEvent("PhoneBook", "SearchAll", SearchText);
+            DependencyService.Get<IAnalyticsService>()?.TrackEvent("PhoneBook", "SearchAll", searchText);
 
             // Try live server first, then fall back to local db
             PhoneBookSummary result = null;
@@ -746,7 +742,7 @@ namespace VellaZo.PhoneBook.Services
             {
                 var data = new Dictionary<string, string>
                 {
-                    { "query", SearchText },
+                    { "query", searchText },
                     { "count", "20"},
                 };
                 var response = await Execute<PhoneBookSummary>("Contacts/Search", HttpMethod.Get, data);
@@ -770,8 +766,8 @@ namespace VellaZo.PhoneBook.Services
                 {
                     result = await Task.Run(() =>
                     {
-                        var foundPeople = Database.SearchPeople(SearchText);
-                        var foundTeams = Database.SearchTeams(SearchText);
+                        var foundPeople = Database.SearchPeople(searchText);
+                        var foundTeams = Database.SearchTeams(searchText);
 
                         return new PhoneBookSummary() { People = foundPeople, Teams = foundTeams, TotalPeople = foundPeople.Count, TotalTeams = foundTeams.Count };
                     });
@@ -796,7 +792,7 @@ namespace VellaZo.PhoneBook.Services
 
         public bool FirstRun()
         {
-            return Database.LoadSetting("FirstRun", "True") == "True";
+            return Database.LoadSetting(SettingsKeys.FirstRun, "True") == "True";
         }
         #endregion
 
@@ -923,9 +919,7 @@ namespace VellaZo.PhoneBook.Services
             data.Add("count", numberOfReads.ToString());
 
             // Update on server
-            var result = await Execute<long>("News/MarkAsRead", HttpMethod.Put, data);
-
-            return result;
+            return await Execute<long>("News/MarkAsRead", HttpMethod.Put, data);
         }
         #endregion
 
@@ -940,9 +934,7 @@ namespace VellaZo.PhoneBook.Services
             };
 
             // Update on server
-            var result = await Execute<bool>("Email/SendEmail", HttpMethod.Post, data, body);
-
-            return result;
+            return await Execute<bool>("Email/SendEmail", HttpMethod.Post, data, body);
         }
 
         #endregion

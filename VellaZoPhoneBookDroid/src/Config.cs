@@ -58,11 +58,11 @@ namespace VellaZo.PhoneBook.Droid
             get
             {
                 // The setting key must match the one used by the setter below.
-                var DeviceTokenStr = App.Instance.Svc.GetSetting("Gcm.DeviceToken", null);
-                if (String.IsNullOrEmpty(DeviceTokenStr))
+                var deviceTokenStr = App.Instance.Svc.GetSetting("Gcm.DeviceToken", null);
+                if (String.IsNullOrEmpty(deviceTokenStr))
                     return null;
                 var tokenInfo = new GCMTokenInfo();
-                tokenInfo.AsString = DeviceTokenStr;
+                tokenInfo.AsString = deviceTokenStr;
                 // A stored registration made under a different sender id is treated as absent.
                 if (tokenInfo.GoogleSenderId != Config.GcmSenderId)
                     return null; // old version
@@ -74,8 +74,7 @@ namespace VellaZo.PhoneBook.Droid
             set
             {
                 // Assigning null stores null, so the getter returns null afterwards.
-                string DeviceTokenStr = value == null?  null: value.AsString;
-                App.Instance.Svc.SaveSetting("Gcm.DeviceToken", DeviceTokenStr);
+                App.Instance.Svc.SaveSetting("Gcm.DeviceToken", value?.AsString);
             }
         }
     }

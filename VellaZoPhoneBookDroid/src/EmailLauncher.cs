@@ -15,9 +15,9 @@ namespace VellaZo.PhoneBook.Droid
                 Intent nativeEmail = Forms.Context.PackageManager.GetLaunchIntentForPackage("com.android.email");
                 if (nativeEmail == null)
                 {
-                    Intent emailWallet = new Intent(Intent.ActionMain);
-                    emailWallet.AddCategory(Intent.CategoryAppEmail);
-                    Forms.Context.StartActivity(emailWallet);
+                    Intent emailAppIntent = new Intent(Intent.ActionMain);
+                    emailAppIntent.AddCategory(Intent.CategoryAppEmail);
+                    Forms.Context.StartActivity(emailAppIntent);
                 }
                 else
                 {

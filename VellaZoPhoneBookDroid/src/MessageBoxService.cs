@@ -24,7 +24,7 @@ namespace VellaZo.PhoneBook.Droid
             builder.SetPositiveButton("OK", (s, e) => { });
             AlertDialog alert = builder.Create();
             // TrySetResult, since the task must complete exactly once however the dialog closes.
-            alert.DismissEvent += (e, o) => { result.TrySetResult(true); };
+            alert.DismissEvent += (sender, args) => { result.TrySetResult(true); };
             alert.Show();
 
             return result.Task;

@@ -81,7 +81,7 @@ namespace VellaZo.PhoneBook.Droid.Renderers
         /// </summary>
         async void _expando_GroupClick (object sender, ExpandableListView.GroupClickEventArgs e)
         {
-            var groupIndicator = (ImageView)e.ClickedView.FindViewById(Resource.Id.select_indicator);
+            var groupIndicator = e.ClickedView.FindViewById<ImageView>(Resource.Id.select_indicator);
 
             if (e.Parent.IsGroupExpanded(e.GroupPosition))
             {
@@ -92,7 +92,7 @@ namespace VellaZo.PhoneBook.Droid.Renderers
                 {
                     foreach (var childView in _dataAdapter.ChildViews[e.GroupPosition])
                     {
-                        childView.Animate().SetDuration((long)(200)).Alpha(0).Start();
+                        childView.Animate().SetDuration(200).Alpha(0).Start();
                     }
                     await Task.Delay(200);
                 }
@@ -124,7 +124,7 @@ namespace VellaZo.PhoneBook.Droid.Renderers
                 {
                     // With no convertView this goes through the adapter's own header cache for
                     // group i. ElementAt(i) below relies on the same key order.
-                    var groupIndicator = ((ImageView)_dataAdapter.GetGroupView(i, true, null, null).FindViewById(Resource.Id.select_indicator));
+                    var groupIndicator = _dataAdapter.GetGroupView(i, true, null, null).FindViewById<ImageView>(Resource.Id.select_indicator);
 
                     if (Element.ItemsSource.ElementAt(i).Value.Count > 0)
                     {
@@ -200,15 +200,15 @@ namespace VellaZo.PhoneBook.Droid.Renderers
                 _headerViews[groupPosition] = cachedView;
             }
 
-            ContactListHeaderViewModel headerContent = _headers[groupPosition];
+            ContactListHeaderViewModel header = _headers[groupPosition];
 
-            cachedView.FindViewById<TextView>(Resource.Id.heading).Text = headerContent.Heading;
+            cachedView.FindViewById<TextView>(Resource.Id.heading).Text = header.Heading;
 
             // The summary is always overwritten, so a reused header never shows another group's
             // text.
-            if (!string.IsNullOrEmpty(headerContent.GroupSummary))
+            if (!string.IsNullOrEmpty(header.GroupSummary))
             {
-                cachedView.FindViewById<TextView>(Resource.Id.summary).Text = headerContent.GroupSummary;
+                cachedView.FindViewById<TextView>(Resource.Id.summary).Text = header.GroupSummary;
             }
             else
             {
@@ -230,20 +230,20 @@ namespace VellaZo.PhoneBook.Droid.Renderers
             // Before any list is given there are no headers, and the view is returned unfilled.
             if (_headers != null)
             {
-                ContactListHeaderViewModel headerText = _headers[groupPosition];
-                cachedView.FindViewById<TextView>(Resource.Id.description).Text = DataList[headerText][childPosition].PrimaryDetail;
-                cachedView.FindViewById<TextView>(Resource.Id.description_summary).Text = DataList[headerText][childPosition].SecondaryDetail;
+                ContactListHeaderViewModel header = _headers[groupPosition];
+                cachedView.FindViewById<TextView>(Resource.Id.description).Text = DataList[header][childPosition].PrimaryDetail;
+                cachedView.FindViewById<TextView>(Resource.Id.description_summary).Text = DataList[header][childPosition].SecondaryDetail;
 
                 // PrimaryDetail must be non-empty. Its first character, upper-cased, is the avatar
                 // letter.
-                cachedView.FindViewById<TextView>(Resource.Id.avatarText).Text = DataList[headerText][childPosition].PrimaryDetail[0].ToString().ToUpper();
+                cachedView.FindViewById<TextView>(Resource.Id.avatarText).Text = DataList[header][childPosition].PrimaryDetail[0].ToString().ToUpper();
             }
 
 
             // Every bind fades the row in from transparent over 200 ms, matching the collapse
             // fade.
             cachedView.Alpha = 0;
-            cachedView.Animate().SetDuration((long)(200)).Alpha(1).Start();
+            cachedView.Animate().SetDuration(200).Alpha(1).Start();
 
             if (!ChildViews.ContainsKey(groupPosition))
                 ChildViews.Add(groupPosition, new List<View>());
@@ -259,8 +259,8 @@ namespace VellaZo.PhoneBook.Droid.Renderers
         {
             if (_headers != null)
             {
-                var heading = _headers[groupPosition];
-                return DataList[heading].Count;
+                var header = _headers[groupPosition];
+                return DataList[header].Count;
             }
 
             return 0;

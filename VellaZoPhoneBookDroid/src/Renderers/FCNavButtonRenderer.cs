@@ -63,12 +63,12 @@ namespace VellaZo.PhoneBook.Droid.Renderers
 		private async void ResetImage ()
 		{
 			var source = Source;
-			var r = Control;
+			var button = Control;
 
-			if (source == null || r == null)
+			if (source == null || button == null)
 				return;
 
-            r.Gravity = GravityFlags.CenterVertical| GravityFlags.Left;
+            button.Gravity = GravityFlags.CenterVertical| GravityFlags.Left;
 			using (var image = await GetBitmapAsync (source.Image)) {
 				if (image != null) {
 					var displayMetrics = new DisplayMetrics ();
@@ -77,11 +77,11 @@ namespace VellaZo.PhoneBook.Droid.Renderers
 
 					var drawable = new BitmapDrawable (image);
 					drawable.Bounds = new global::Android.Graphics.Rect (0, 0, width, height);
-					r.CompoundDrawablePadding = source.ImagePadding;
-					r.SetCompoundDrawables(drawable, null, null, null);
+					button.CompoundDrawablePadding = source.ImagePadding;
+					button.SetCompoundDrawables(drawable, null, null, null);
 				} else {
-					r.CompoundDrawablePadding = 0;
-					r.SetCompoundDrawables(null, null, null, null);
+					button.CompoundDrawablePadding = 0;
+					button.SetCompoundDrawables(null, null, null, null);
 				}
 			}
 		}

@@ -15,22 +15,22 @@ namespace VellaZo.PhoneBook.Droid.Renderers
         protected override global::Android.Views.View GetCellCore(Cell item, global::Android.Views.View convertView, ViewGroup parent, Context context)
         {
             // convertView contains the cell view; one collapsed for an empty cell is not reused.
-            var res = base.GetCellCore(item, convertView?.Visibility == ViewStates.Gone ? null : convertView, parent, context) as ViewGroup;
+            var cellView = base.GetCellCore(item, convertView?.Visibility == ViewStates.Gone ? null : convertView, parent, context) as ViewGroup;
             // Rows whose TextCell text is null or empty collapse to nothing. If the base view is
-            // not a ViewGroup, res is null and is returned unchanged.
-            if (item is TextCell && string.IsNullOrEmpty((item as TextCell).Text) && res != null)
+            // not a ViewGroup, cellView is null and is returned unchanged.
+            if (item is TextCell textCell && string.IsNullOrEmpty(textCell.Text) && cellView != null)
             {
-                res.Visibility = ViewStates.Gone;
+                cellView.Visibility = ViewStates.Gone;
                 // Each removal shifts the remaining children down, so index 0 is removed until
                 // none remain.
-                while (res.ChildCount > 0)
-                    res.RemoveViewAt(0);
+                while (cellView.ChildCount > 0)
+                    cellView.RemoveViewAt(0);
 
-                res.SetMinimumHeight(0);
-                res.SetPadding(0, 0, 0, 0);
+                cellView.SetMinimumHeight(0);
+                cellView.SetPadding(0, 0, 0, 0);
             }
 
-            return res;
+            return cellView;
         }
     }
 }

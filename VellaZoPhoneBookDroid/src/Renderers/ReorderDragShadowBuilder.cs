@@ -9,14 +9,13 @@ namespace VellaZo.PhoneBook.Droid.Renderers
     {
         Drawable _shadow;
 
-        public ReorderDragShadowBuilder(View v)
-            : base(v)
+        public ReorderDragShadowBuilder(View view)
+            : base(view)
         {
 			// The view's drawing cache is turned on so that it exists, since it is the only bitmap
 			// the shadow draws.
-			v.DrawingCacheEnabled = true;
-			Bitmap _bit = v.DrawingCache;
-			_shadow = new BitmapDrawable (_bit);
+			view.DrawingCacheEnabled = true;
+			_shadow = new BitmapDrawable (view.DrawingCache);
 
 			// Multiply darkens the row copy toward dark gray.
 			_shadow.SetColorFilter(Color.DarkGray, PorterDuff.Mode.Multiply);

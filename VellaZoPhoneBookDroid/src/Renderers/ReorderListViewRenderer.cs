@@ -19,10 +19,9 @@ namespace VellaZo.PhoneBook.Droid.Renderers
             if (e.OldElement != null)
                 return;
 
-            var listView = Control as global::Android.Widget.ListView;
             // The pressed row's position is sent as plain text labelled "List", so a drop handler
             // reads it back as a string.
-            listView.ItemLongClick += (sender, args) =>
+            Control.ItemLongClick += (sender, args) =>
             {
                 var dragData = Android.Content.ClipData.NewPlainText("List", args.Position.ToString());
                 var shadowBuilder = new ReorderDragShadowBuilder(args.View);

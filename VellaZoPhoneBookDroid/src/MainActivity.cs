@@ -33,7 +33,7 @@ namespace VellaZo.PhoneBook.Droid
             DependencyService.Register<IDeviceSecurity, DeviceSecurity>();
             DependencyService.Register<INetworkServices, NetworkServices>();
             DependencyService.Register<IVersionProvider, VersionProvider>();
-            DependencyService.Register<IVersionProvider1, VersionProvider1>();
+            DependencyService.Register<IPlatformVersionProvider, PlatformVersionProvider>();
             DependencyService.Register<ISaveAndLoad, SaveAndLoad>();
             DependencyService.Register<IMessageBox, MessageBoxService>();
             DependencyService.Register<IEmailLauncher, EmailLauncher>();

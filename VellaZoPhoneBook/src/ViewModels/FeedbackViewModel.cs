@@ -38,7 +38,7 @@ namespace VellaZo.PhoneBook.ViewModels
             SendCommand.IsEnabled = false;
             var to = "dl.staffappfeedback@company.example";
             // For example, "Contacts - <version> - Thumbs DOWN".
-            var subject = string.Format("{0} - {1} - Thumbs {2}", SelectedSection, DependencyService.Get<IVersionProvider1>().GetVersion(), ThumbsUp ? "UP" : "DOWN");
+            var subject = string.Format("{0} - {1} - Thumbs {2}", SelectedSection, DependencyService.Get<IPlatformVersionProvider>().GetVersion(), ThumbsUp ? "UP" : "DOWN");
             using (BeginBusy("Contacting Email Service..."))
             {
                 var resp = await App.Instance.Svc.SendEmail(to, subject, Comments);

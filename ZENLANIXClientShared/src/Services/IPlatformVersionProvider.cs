@@ -3,7 +3,7 @@ namespace ZENLANIX.Client.Shared.Services
     /// <summary>
     /// OS default version provider interface.
     /// </summary>
-    public interface IVersionProvider1
+    public interface IPlatformVersionProvider
     {
 		/// <summary>
 		/// Same members as IVersionProvider but a separate type, not interchangeable.

@@ -3,7 +3,7 @@ using ZENLANIX.Client.Shared.Services;
 
 namespace VellaZo.PhoneBook.Droid
 {
-    public class VersionProvider1 : IVersionProvider1
+    public class PlatformVersionProvider : IPlatformVersionProvider
     {
         /// <summary>
         /// The installed package's version name.

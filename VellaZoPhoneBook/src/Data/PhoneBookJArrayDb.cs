@@ -10,6 +10,7 @@ using VellaZo.PhoneBook.Data.Models.Settings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using VellaZo.PhoneBook.Services;
+using Xamarin;
 using Xamarin.Forms;
 using VellaZo.PhoneBook.Utils;
 
@@ -207,7 +208,7 @@ namespace VellaZo.PhoneBook.Data
             }
             catch (Exception ex)
             {
-                REPORTER.Report(ex);
+                Insights.Report(ex);
                 return JArray.Parse(JsonConvert.SerializeObject(new List<Person>()));
             }
         }
@@ -228,7 +229,7 @@ namespace VellaZo.PhoneBook.Data
             }
             catch (Exception ex)
             {
-                REPORTER.Report(ex);
+                Insights.Report(ex);
                 return JArray.Parse(JsonConvert.SerializeObject(new List<Team>()));
             }
         }
@@ -314,7 +315,7 @@ namespace VellaZo.PhoneBook.Data
                     }
                     catch (Exception ex)
                     {
-                        REPORTER.Report(ex);
+                        Insights.Report(ex);
                     }
                 }
                 return ret;
@@ -755,7 +756,7 @@ namespace VellaZo.PhoneBook.Data
             }
             catch (Exception ex)
             {
-                REPORTER.Report(ex);
+                Insights.Report(ex);
             }
             return null;
         }

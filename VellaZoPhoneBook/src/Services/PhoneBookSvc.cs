@@ -387,7 +387,7 @@ namespace VellaZo.PhoneBook.Services
                     }
                     catch (Exception ex)
                     {
-                        REPORTER.Report(ex, Insights.Severity.Warning);
+                        Insights.Report(ex, Insights.Severity.Warning);
 
                         // Fall back to an email required error message
                         Application.Current.MainPage.DisplayAlert("Can't send email", string.Format("There was a problem creating the email draft.\r\n{0}", ex.Message), "OK");

@@ -214,7 +214,7 @@ namespace VellaZo.PhoneBook.ViewModels
             {
                 // Errors are reported as warnings and the items built so far are still returned,
                 // so a partial list can be shown.
-                REPORTER.Report(ex, Insights.Severity.Warning);
+                Insights.Report(ex, Insights.Severity.Warning);
             }
 
             return results;

@@ -2,6 +2,7 @@ using VellaZo.PhoneBook.Controls;
 using VellaZo.PhoneBook.Services;
 using VellaZo.PhoneBook.ViewModels;
 using System;
+using Xamarin;
 using Xamarin.Forms;
 using XLabs.Forms.Mvvm;
 
@@ -101,7 +102,7 @@ namespace VellaZo.PhoneBook.Views
 			}
 			catch (Exception ex)
 			{
-				REPORTER.Report(ex);
+				Insights.Report(ex);
 			}
 		}
 	}

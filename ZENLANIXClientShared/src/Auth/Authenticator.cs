@@ -331,8 +331,7 @@ namespace ZENLANIX.Client.Shared.Auth
 
 		public void UpdatePasswordWithQuestion()
 		{
-			var passwordResetWithQuestionModel = new PasswordResetWithQuestionsModel();
-			CurrentPage = new PasswordResetWithQuestionsPage { BindingContext = passwordResetWithQuestionModel };
+			CurrentPage = new PasswordResetWithQuestionsPage { BindingContext = new PasswordResetWithQuestionsModel() };
 		}
 
 		public static PasswordResetPage CreatePasswordResetPage()

@@ -331,7 +331,7 @@ namespace ZENLANIX.Client.Shared.Auth
 
 		public void UpdatePasswordWithQuestion()
 		{
-			CurrentPage = new PasswordResetWithQuestionsPage { BindingContext = new PasswordResetWithQuestionsModel() };
+			CurrentPage = CreatePasswordResetWithQuestionPage();
 		}
 
 		public static PasswordResetPage CreatePasswordResetPage()
